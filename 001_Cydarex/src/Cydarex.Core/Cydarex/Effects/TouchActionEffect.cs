@@ -1,0 +1,4 @@
+namespace Cydarex.Effects
+{
+    public delegate void TouchActionEventHandler(object sender, TouchActionEventArgs args);
+}

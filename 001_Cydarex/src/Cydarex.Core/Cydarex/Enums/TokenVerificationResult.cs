@@ -1,0 +1,12 @@
+namespace Cydarex.Enums
+{
+    public enum TokenVerificationResult
+    {
+        Verified,
+        Expired,
+        InValidAudience,
+        InvalidSignature,
+        KeyIdNotFound,
+        UnknownError
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Cydarex.Services
+{
+    public interface IErrorLogger
+    {
+        void Log(Exception ex);
+
+        void SetUp();
+    }
+}

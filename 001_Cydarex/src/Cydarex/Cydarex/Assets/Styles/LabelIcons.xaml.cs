@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Cydarex.Assets.Styles
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LabelIcons : ResourceDictionary
+    {
+        public LabelIcons()
+        {
+            InitializeComponent();
+        }
+    }
+}

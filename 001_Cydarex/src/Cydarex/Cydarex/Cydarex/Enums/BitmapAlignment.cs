@@ -1,0 +1,9 @@
+namespace Cydarex.Enums
+{
+    public enum BitmapAlignment
+    {
+        Start,
+        Center,
+        End
+    }
+}

@@ -1,0 +1,13 @@
+namespace Cydarex.Enums
+{
+    public enum BitmapStretch
+    {
+        None,
+        Fill,
+        Uniform,
+        UniformToFill,
+
+        AspectFit = Uniform,
+        AspectFill = UniformToFill
+    }
+}

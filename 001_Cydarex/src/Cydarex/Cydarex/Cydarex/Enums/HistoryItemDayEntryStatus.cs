@@ -1,0 +1,10 @@
+namespace Cydarex.Enums
+{
+    public enum HistoryItemDayEntryStatus
+    {
+        HasEntry,
+        Missing,
+        NonParticipatory,
+        Closed
+    }
+}

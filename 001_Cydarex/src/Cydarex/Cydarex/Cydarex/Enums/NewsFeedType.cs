@@ -1,0 +1,8 @@
+namespace Cydarex.Enums
+{
+    public enum NewsFeedType
+    {
+        Centre,
+        Springboard
+    }
+}

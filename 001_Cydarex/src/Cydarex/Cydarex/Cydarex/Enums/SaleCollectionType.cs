@@ -1,0 +1,11 @@
+namespace Cydarex.Enums
+{
+    public enum SaleCollectionType
+    {
+        DailyInput,
+        MonthlyInput,
+        WeeklyInput,
+        NonParticipant,
+        TempNonDaily
+    }
+}

@@ -1,0 +1,12 @@
+namespace Cydarex.Enums
+{
+    public enum TouchActionType
+    {
+        Entered,
+        Pressed,
+        Moved,
+        Released,
+        Exited,
+        Cancelled
+    }
+}

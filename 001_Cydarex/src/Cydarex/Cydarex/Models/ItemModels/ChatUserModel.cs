@@ -1,0 +1,6 @@
+namespace Cydarex.Models.ItemModels
+{
+	public class ChatUserModel : ChatData
+	{
+	}
+}

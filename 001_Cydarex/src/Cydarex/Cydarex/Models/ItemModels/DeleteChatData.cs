@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Cydarex.Models.ItemModels
+{
+	public class DeleteChatData
+	{
+		[JsonProperty("ChatId")]
+		public string ChatId { get; set; }
+
+		[JsonProperty("CentreGuid")]
+		public string CentreGuid { get; set; }
+
+		[JsonProperty("UserId")]
+		public List<string> UserId { get; set; }
+	}
+}

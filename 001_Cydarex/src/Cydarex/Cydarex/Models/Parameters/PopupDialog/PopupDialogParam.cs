@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Cydarex.Models.Parameters
+{
+	public class PopupDialogParam
+	{
+		public string Title { get; set; }
+
+		public IEnumerable<string> Messages { get; set; } = new List<string>();
+	}
+}

@@ -1,0 +1,7 @@
+namespace Cydarex.Models.Parameters
+{
+	public class VideoParam
+	{
+		public string VideoContent { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace Cydarex.Enums
+{
+    public enum InstanceScope
+    {
+        Transient,
+        Singleton
+    }
+}

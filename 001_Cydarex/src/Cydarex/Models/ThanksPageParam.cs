@@ -1,0 +1,7 @@
+namespace Cydarex.Models.Parameters
+{
+	public class ThanksPageParam
+	{
+		public bool HasMissingEntries { get; set; }
+	}
+}

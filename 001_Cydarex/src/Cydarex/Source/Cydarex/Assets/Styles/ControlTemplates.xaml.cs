@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Cydarex.Assets.Styles {
+
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ControlTemplates : ResourceDictionary {
+        public ControlTemplates() {
+            InitializeComponent();
+        }
+    }
+}

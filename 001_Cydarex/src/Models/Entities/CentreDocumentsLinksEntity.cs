@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace Cydarex.Models.Entities
+{
+    public class CentreDocumentsLinksEntity
+    {
+        [JsonProperty("getDocumentsAndLinksStructure")]
+        public DocumentsAndLinksStructureEntity CenterDocumentsAndLinksStructureData { get; set; }
+
+    }
+}

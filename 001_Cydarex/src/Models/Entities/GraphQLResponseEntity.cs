@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Cydarex.Models.Entities
+{
+    public class GraphQLResponseEntity
+    {
+        [JsonProperty("Data")]
+        public object Data { get; set; }
+    }
+}

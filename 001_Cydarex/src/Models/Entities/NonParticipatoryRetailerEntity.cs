@@ -1,0 +1,9 @@
+using Cydarex.Enums;
+
+namespace Cydarex.Models.Entities
+{
+    public class NonParticipatoryRetailerEntity : RetailerEntity
+    {
+        public override SaleCollectionType CollectionType => SaleCollectionType.NonParticipant;
+    }
+}

@@ -1,0 +1,9 @@
+using Cydarex.Enums;
+
+namespace Cydarex.Models.Entities
+{
+    public class TurnoverRetailerEntity : RetailerEntity
+    {
+        public override SaleCollectionType CollectionType => SaleCollectionType.MonthlyInput;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Cydarex.Models.Entities
+{
+    public class TurnoverYearEntriesSummaryEntity
+    {
+        public IEnumerable<TurnoverYearEntryEntity> YearEntryEntities { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cydarex.Models.ItemModels.DocumentsLinksModel
+{
+    public class FoldersData
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cydarex.Models.ItemModels
+{
+    public class Options
+	{
+        public string Text{ get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Cydarex.Models.Parameters
+{
+	public class DocumentWebViewDialogParam
+	{
+		public string Url { get; set; }
+	}
+}

@@ -1,0 +1,64 @@
+using System;
+using System.ComponentModel;
+using Essential.Navigation;
+using FFImageLoading;
+using HtmlLabel.Plugin.Forms.PreCompiled;
+using Cydarex.Core;
+using Cydarex.Core.Services.Deals;
+using Cydarex.Models.ItemModels;
+using Cydarex.ViewModels.Pages;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using static Save360.Essential.Components.Services.Deals.DealsService;
+
+namespace Cydarex.Views.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DiscountsPage : ContentPage
+    {
+        public Action ScrollToTop { get; set; }
+
+        protected override bool OnBackButtonPressed() => false;
+
+        private static DataTemplate CreateDiscountItemTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var storeNameLabel = new Label();
+                storeNameLabel.SetBinding(Label.TextProperty, nameof(DiscountItemModel.StoreName));
+
+                var detailsLabel = new HtmlLabel();
+                detailsLabel.SetBinding(Label.TextProperty, nameof(DiscountItemModel.DisplayedDetails));
+
+                var readMoreTap = new TapGestureRecognizer();
+                readMoreTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+
+                var readMoreLabel = new Label();
+                readMoreLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(DiscountItemModel.ShowReadMore));
+                readMoreLabel.GestureRecognizers.Add(readMoreTap);
+
+                var categoryLabel = new Label();
+                categoryLabel.SetBinding(Label.TextProperty, nameof(DiscountItemModel.Category));
+
+                var headlineLabel = new Label();
+                headlineLabel.SetBinding(Label.TextProperty, nameof(DiscountItemModel.Headline));
+
+                return new ViewCell
+                {
+                    View = new StackLayout
+                    {
+                        Children =
+                        {
+                            storeNameLabel,
+                            detailsLabel,
+                            readMoreLabel,
+                            categoryLabel,
+                            headlineLabel
+                        }
+                    }
+                };
+            });
+        }
+    }
+}

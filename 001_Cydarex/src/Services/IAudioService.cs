@@ -1,0 +1,7 @@
+namespace Cydarex.Services
+{
+    public interface IAudioService
+    {
+        bool PlayRingtone();
+    }
+}

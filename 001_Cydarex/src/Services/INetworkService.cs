@@ -1,0 +1,12 @@
+using System;
+
+namespace Cydarex.Services
+{
+    public interface INetworkService
+    {
+        event EventHandler<EventArgs> NetworkConnected;
+        event EventHandler<EventArgs> NetworkDisconnected;
+
+        bool IsNetworkAvailable { get; }
+    }
+}

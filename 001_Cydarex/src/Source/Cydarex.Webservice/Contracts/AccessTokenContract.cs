@@ -1,0 +1,9 @@
+namespace Cydarex.Webservice.Contracts
+{
+    public class AccessTokenContract
+    {
+        public AccessTokenContract()
+        {
+        }
+    }
+}

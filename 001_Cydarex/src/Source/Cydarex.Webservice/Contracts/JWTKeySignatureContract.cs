@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace Cydarex.Webservice.Contracts
+{
+    public class JWTKeySignatureContract
+    {
+        [JsonProperty("keys")]
+        public IEnumerable<JWTKeyContract> Keys;
+    }
+}

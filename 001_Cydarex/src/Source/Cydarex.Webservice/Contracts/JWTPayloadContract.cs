@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Cydarex.Webservice.Contracts
+{
+    public class JWTPayloadContract
+    {
+        [JsonProperty("exp")]
+        public long Expiration { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cydarex.Views.Controls
+{
+    public interface IHasListViewModel
+    {
+        IHasListView View { get; set; }
+    }
+}

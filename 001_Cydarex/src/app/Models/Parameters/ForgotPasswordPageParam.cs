@@ -1,0 +1,7 @@
+namespace Cydarex.Models.Parameters
+{
+	public class ForgotPasswordPageParam
+	{
+		public string Email { get; set; }
+	}
+}
