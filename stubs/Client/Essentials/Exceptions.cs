@@ -1,0 +1,23 @@
+// Stand-in for Xamarin.Essentials FeatureNotSupportedException and PermissionException (the app catches them).
+using System;
+
+namespace Xamarin.Essentials
+{
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException()
+        {
+        }
+
+        public FeatureNotSupportedException(string message) : base(message)
+        {
+        }
+    }
+
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string message) : base(message)
+        {
+        }
+    }
+}

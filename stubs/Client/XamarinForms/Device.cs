@@ -1,0 +1,220 @@
+// Stand-in for Xamarin.Forms (Xamarin.Forms.Core): Device (the platform is Android; main-thread work and timers go
+// through Cydarex.Stubs.UiThread; named font sizes are plain point sizes), Command / Command<T>, OnPlatform<T> / On
+// and OnIdiom<T>, and the Forms class whose Android Init the Android stand-in adds in its own part.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Cydarex.Stubs;
+
+namespace Xamarin.Forms
+{
+    public static class Device
+    {
+        public const string iOS = "iOS";
+        public const string Android = "Android";
+        public const string UWP = "UWP";
+        public const string macOS = "macOS";
+        public const string GTK = "GTK";
+        public const string Tizen = "Tizen";
+        public const string WPF = "WPF";
+
+        /// <summary>"Android" (settable for tests of platform branches).</summary>
+        public static string RuntimePlatform { get; set; } = Android;
+
+        public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
+
+        public static FlowDirection FlowDirection => FlowDirection.LeftToRight;
+
+        public static bool IsInvokeRequired => UiThread.IsStarted && !UiThread.IsCurrent;
+
+        public static void BeginInvokeOnMainThread(Action action) => UiThread.Post(action);
+
+        public static Task InvokeOnMainThreadAsync(Action action) => InvokeOnMainThreadAsync(() => { action(); return true; });
+
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func)
+        {
+            var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            UiThread.Post(() =>
+            {
+                try { done.SetResult(func()); }
+                catch (Exception ex) { done.SetException(ex); }
+            });
+            return done.Task;
+        }
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => UiThread.InvokeAsync(funcTask);
+
+        public static async Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask)
+        {
+            T result = default;
+            await UiThread.InvokeAsync(async () => result = await funcTask());
+            return result;
+        }
+
+        /// <summary>Calls back on the UI thread every interval while the callback returns true.</summary>
+        public static void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    await Task.Delay(interval);
+                    var again = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                    UiThread.Post(() =>
+                    {
+                        try { again.SetResult(callback()); }
+                        catch (Exception ex) { again.SetResult(false); StandInConsole.Print("Timer callback failed: " + ex); }
+                    });
+                    if (!await again.Task)
+                        return;
+                }
+            });
+        }
+
+        /// <summary>Android's sizes for the named font sizes.</summary>
+        public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes = false)
+        {
+            switch (size)
+            {
+                case NamedSize.Micro: return 10;
+                case NamedSize.Small: return 14;
+                case NamedSize.Medium: return 17;
+                case NamedSize.Large: return 22;
+                case NamedSize.Body: return 16;
+                case NamedSize.Header: return 96;
+                case NamedSize.Title: return 24;
+                case NamedSize.Subtitle: return 16;
+                case NamedSize.Caption: return 12;
+                default: return 14;
+            }
+        }
+
+        public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType());
+    }
+
+    public class Command : ICommand
+    {
+        readonly Action<object> execute;
+        readonly Func<object, bool> canExecute;
+
+        public Command(Action<object> execute)
+        {
+            this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
+        }
+
+        public Command(Action execute) : this(o => execute()) { if (execute == null) throw new ArgumentNullException(nameof(execute)); }
+
+        public Command(Action<object> execute, Func<object, bool> canExecute) : this(execute)
+        {
+            this.canExecute = canExecute ?? throw new ArgumentNullException(nameof(canExecute));
+        }
+
+        public Command(Action execute, Func<bool> canExecute) : this(o => execute(), o => canExecute())
+        {
+            if (execute == null) throw new ArgumentNullException(nameof(execute));
+            if (canExecute == null) throw new ArgumentNullException(nameof(canExecute));
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) => canExecute?.Invoke(parameter) ?? true;
+
+        public void Execute(object parameter) => execute(parameter);
+
+        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    public sealed class Command<T> : Command
+    {
+        public Command(Action<T> execute) : base(o => { if (IsValidParameter(o)) execute((T)o); })
+        {
+            if (execute == null) throw new ArgumentNullException(nameof(execute));
+        }
+
+        public Command(Action<T> execute, Func<T, bool> canExecute)
+            : base(o => { if (IsValidParameter(o)) execute((T)o); }, o => IsValidParameter(o) && canExecute((T)o))
+        {
+            if (execute == null) throw new ArgumentNullException(nameof(execute));
+            if (canExecute == null) throw new ArgumentNullException(nameof(canExecute));
+        }
+
+        static bool IsValidParameter(object o)
+        {
+            if (o != null)
+                return o is T;
+            var t = typeof(T);
+            return Nullable.GetUnderlyingType(t) != null || !t.IsValueType;
+        }
+    }
+
+    public class ListStringTypeConverter : TypeConverter
+    {
+        public override object ConvertFromInvariantString(string value) =>
+            value?.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
+    }
+
+    [ContentProperty(nameof(Value))]
+    public sealed class On
+    {
+        [TypeConverter(typeof(ListStringTypeConverter))]
+        public IList<string> Platform { get; set; }
+        public object Value { get; set; }
+    }
+
+    [ContentProperty(nameof(Platforms))]
+    public class OnPlatform<T>
+    {
+        bool hasDefault;
+        T defaultValue;
+
+        public IList<On> Platforms { get; } = new List<On>();
+
+        public T Default
+        {
+            get => defaultValue;
+            set { hasDefault = true; defaultValue = value; }
+        }
+
+        public T Android { set => Platforms.Add(new On { Platform = new[] { Device.Android }, Value = value }); }
+        public T iOS { set => Platforms.Add(new On { Platform = new[] { Device.iOS }, Value = value }); }
+        public T WinPhone { set => Platforms.Add(new On { Platform = new[] { "WinPhone" }, Value = value }); }
+
+        /// <summary>The value for Device.RuntimePlatform, else Default, else default(T).</summary>
+        public static implicit operator T(OnPlatform<T> onPlatform)
+        {
+            foreach (var on in onPlatform.Platforms)
+                if (on.Platform != null && on.Platform.Contains(Device.RuntimePlatform))
+                    return (T)ValueConversion.Convert(on.Value, typeof(T));
+            return onPlatform.hasDefault ? onPlatform.defaultValue : default;
+        }
+    }
+
+    public class OnIdiom<T>
+    {
+        public T Phone { get; set; }
+        public T Tablet { get; set; }
+        public T Desktop { get; set; }
+        public T TV { get; set; }
+        public T Watch { get; set; }
+
+        public static implicit operator T(OnIdiom<T> onIdiom)
+        {
+            switch (Device.Idiom)
+            {
+                case TargetIdiom.Tablet: return onIdiom.Tablet;
+                case TargetIdiom.Desktop: return onIdiom.Desktop;
+                case TargetIdiom.TV: return onIdiom.TV;
+                case TargetIdiom.Watch: return onIdiom.Watch;
+                default: return onIdiom.Phone;
+            }
+        }
+    }
+
+    /// <summary>Xamarin.Forms' start-up class; the Android stand-in adds Init(Activity, Bundle) in its own part.</summary>
+    public static partial class Forms
+    {
+        public static bool IsInitialized { get; internal set; }
+    }
+}
