@@ -81,6 +81,12 @@ namespace Cydarex {
 			await _navigationService.PushToInfoPopup(info);
 		}
 
+		/// <summary>
+		/// Update check before a page loads its data (awaited by DailyMissingSalesPage.OnAppearing): the app has no
+		/// store or version service to ask, so there is never an update to prompt for
+		/// </summary>
+		public static Task CheckUpdatePrompt() => Task.CompletedTask;
+
 		#region Pages
 
 		public static Page CurrentMainPage => Application.Current.MainPage;

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Cydarex.Models.Entities;
+using DocumentsLinksModel = Cydarex.Models.ItemModels.DocumentsLinksModel;
+using EventsModel = Cydarex.Models.ItemModels.EventsModel;
 
 namespace Cydarex.Managers
 {

@@ -305,7 +305,7 @@ namespace Cydarex.Assets.Styles
 
         private object StaticResource(string key)
         {
-            return this[key];
+            return TryGetValue(key, out var value) ? value : Application.Current.Resources[key];
         }
 
         private static object OnPlatform(BindableProperty property, bool androidValue, bool iOSValue)

@@ -39,21 +39,21 @@ namespace Cydarex.Managers
 
         public IEnumerable<AnnouncementDataEntity> GetAnnouncementDataFromCache(AnnouncementType announcementType)
         {
-            var newsKey = announcementType == AnnouncementType.NewsCentreCashe ? NewsCentreCacheKey : NewsSBCacheKey;
+            var newsKey = announcementType == AnnouncementType.Centre ? NewsCentreCacheKey : NewsSBCacheKey;
             var newsData = _monkeyCache.GetFromCache<IEnumerable<AnnouncementDataEntity>>(newsKey);
             return newsData;
         }
 
         public string GetLatestNextTokenFromCache(AnnouncementType newsType)
         {
-            var newsKey = newsType == AnnouncementType.NewsCentreCashe ? NewsCentreCacheKey : NewsSBCacheKey;
+            var newsKey = newsType == AnnouncementType.Centre ? NewsCentreCacheKey : NewsSBCacheKey;
             var newsData = _monkeyCache.GetFromCache<IEnumerable<AnnouncementDataEntity>>(newsKey);
             return newsData != null && newsData.Any() ? newsData.OrderByDescending(o => o.LastUpdateTime).First().NextToken : string.Empty;
         }
 
         private void SaveDataToCache(AnnouncementType newsType, AnnouncementDataEntity newData, bool replaceAll)
         {
-            var newsKey = newsType == AnnouncementType.NewsCentreCashe ? NewsCentreCacheKey : NewsSBCacheKey;
+            var newsKey = newsType == AnnouncementType.Centre ? NewsCentreCacheKey : NewsSBCacheKey;
             if (replaceAll)
             {
                 _monkeyCache.SaveToCache(new[] { newData }, newsKey);

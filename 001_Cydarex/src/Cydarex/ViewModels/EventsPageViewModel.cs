@@ -5,7 +5,6 @@ using Cydarex.Managers;
 using Cydarex.Models.ItemModels.EventsModel;
 using Cydarex.Models.Parameters;
 using Cydarex.Services;
-using Cydarex.Services.MessageCenter;
 using System;
 using System.Linq;
 using System.Collections.Generic;

@@ -11,10 +11,7 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using Xamarin.Forms;
 using System.Threading.Tasks;
-using Essential.Throttle;
 using Cydarex.Enums;
-using Cydarex.Models.Messages;
-using Setup = Cydarex.Dependencies.Jsons.Setup;
 using Xamarin.CommunityToolkit.Helpers;
 using Cydarex.Models.Parameters;
 using Cydarex.Utitlities;
@@ -22,7 +19,6 @@ using Cydarex.Models.Entities;
 using Cydarex.Extensions;
 using Xamarin.Essentials;
 using Cydarex.Exceptions;
-using Cydarex.Logger;
 
 namespace Cydarex.ViewModels
 {

@@ -4,13 +4,10 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using System;
 using Cydarex.Models.Entities;
-using Cydarex.Views.PopupViews;
-using Cydarex.Helpers;
 using Rg.Plugins.Popup.Services;
 using Cydarex.Infrastructure;
 using Cydarex.Services;
 using Cydarex.Models.Parameters;
-using Cydarex.Webservice.TypedClients.Responses.ResponseModels;
 using Cydarex.Managers;
 
 namespace Cydarex.ViewModels

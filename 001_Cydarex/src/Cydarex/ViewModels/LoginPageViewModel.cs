@@ -11,7 +11,6 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using Amazon.CognitoIdentityProvider.Model;
 using Microsoft.AppCenter.Crashes;
-using Cydarex.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Preferences = Xamarin.Essentials.Preferences;

@@ -44,6 +44,10 @@ namespace Cydarex.ViewModels
         private string _appVersion;
         private bool _isVerified;
         private string _appEnvironment;
+        private Color _verificationStatusTextColor;
+        private Color _verificationStatusTextBGColor;
+        private Color _defaultImageBGColor;
+        private Color _defaultImageColor;
 
         public StaffCardPageViewModel(
             IOrientationHandler orientationHandler,
@@ -335,7 +339,7 @@ namespace Cydarex.ViewModels
                 {
                     var infoParam = new InfoPopupDialogParam { UserEmail = _userInfoManager?.UserInfo?.Email.ToString() ?? "N/A", CentreName = CentreName ?? "N/A", RetailerName = RetailerName ?? "N/A" };
                     _errorLogger.Log(ex);
-                    AddToErrorMessageList(infoParam, ex.Message);
+                    AddToErrorMessageList(infoParam, new[] { ex.Message });
                 }
                 if (authRedirect)
                 {
@@ -372,7 +376,7 @@ namespace Cydarex.ViewModels
             {
                 var infoParam = new InfoPopupDialogParam { UserEmail = _userInfoManager?.UserInfo?.Email.ToString() ?? "N/A", CentreName = App.RetailerInfo?.CentreName.ToString() ?? "N/A", RetailerName = App.RetailerInfo?.RetailerName.ToString() ?? "N/A" };
                 _errorLogger.Log(ex);
-                AddToErrorMessageList(infoParam, ex.Message);
+                AddToErrorMessageList(infoParam, new[] { ex.Message });
             }
             finally { IsBusy = false; }
         }
@@ -410,7 +414,7 @@ namespace Cydarex.ViewModels
                 {
                     var infoParam = new InfoPopupDialogParam { UserEmail = _userInfoManager?.UserInfo?.Email.ToString() ?? "N/A", CentreName = CentreName ?? "N/A", RetailerName = RetailerName ?? "N/A" };
                     _errorLogger.Log(ex);
-                    AddToErrorMessageList(infoParam, ex.Message);
+                    AddToErrorMessageList(infoParam, new[] { ex.Message });
                 }
                 if (authRedirect)
                 {
@@ -446,7 +450,7 @@ namespace Cydarex.ViewModels
                 {
                     var infoParam = new InfoPopupDialogParam { UserEmail = _userInfoManager?.UserInfo?.Email.ToString() ?? "N/A", CentreName = CentreName ?? "N/A", RetailerName = RetailerName ?? "N/A" };
                     _errorLogger.Log(ex);
-                    AddToErrorMessageList(infoParam, ex.Message);
+                    AddToErrorMessageList(infoParam, new[] { ex.Message });
                 }
                 if (authRedirect)
                 {

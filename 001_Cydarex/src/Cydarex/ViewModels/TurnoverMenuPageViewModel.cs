@@ -5,11 +5,9 @@ using Cydarex.Extensions;
 using Cydarex.Infrastructure;
 using Cydarex.Managers;
 using Cydarex.Models;
-using Cydarex.Models.Dashboards;
 using Cydarex.Models.Entities;
 using Cydarex.Models.Parameters;
 using Cydarex.Services;
-using Cydarex.Utilities;
 using Cydarex.Utitlities;
 using Cydarex.Views;
 using System.Linq;
@@ -210,7 +208,7 @@ namespace Cydarex.ViewModels
 
             Device.BeginInvokeOnMainThread(async () =>
             {
-                ShowPoweredBySpringboardText = App.RetailerInfo?.IsCentreNORTEDOR ?? false;
+                ShowPoweredBySpringboardText = App.RetailerInfo?.IsCentreCMK ?? false;
                 IsCurrentlyParticipating = App.RetailerInfo?.IsCurrentlyParticipating ?? false;
 
                 _lastMonthEntry = await GetLastMonthEntry();

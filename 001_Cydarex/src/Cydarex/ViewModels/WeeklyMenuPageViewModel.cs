@@ -4,11 +4,9 @@ using Cydarex.Exceptions;
 using Cydarex.Extensions;
 using Cydarex.Managers;
 using Cydarex.Models;
-using Cydarex.Models.Dashboards;
 using Cydarex.Models.Entities;
 using Cydarex.Models.Parameters;
 using Cydarex.Services;
-using Cydarex.Utilities;
 using Cydarex.Views;
 using System;
 using System.Linq;
@@ -176,7 +174,7 @@ namespace Cydarex.ViewModels
             Device.BeginInvokeOnMainThread(async () =>
             {
                 IsRefreshing = false;
-                ShowPoweredBySpringboardText = App.RetailerInfo?.IsCentreNORTEDOR ?? false;
+                ShowPoweredBySpringboardText = App.RetailerInfo?.IsCentreCMK ?? false;
                 IsCurrentlyParticipating = App.RetailerInfo?.IsCurrentlyParticipating ?? false;
 
                 _lastPeriodWeekEntry = await GetLastSalePeriodWeekEntry();

@@ -35,7 +35,7 @@ namespace Cydarex.Managers
         #region - Public / Internal -
         public async Task<IEnumerable<WeekEntryHistoryItem>> FetchHistoryItemList()
         {
-            await _authenticationManager.SetAccessToken(forced: false);
+            await _authenticationManager.SetAccessToken(testExpired: false);
             var historyItemList = new List<WeekEntryHistoryItem>();
             var coveredYears = GetCoveredYears();
             var firstDayOfWeek = ((WeeklySalesRetailerEntity)_retailerInfoManager.RetailerInfo).FirstDayOfWeek;
@@ -75,7 +75,7 @@ namespace Cydarex.Managers
 
         public async Task SubmitTurnoverEntry(WeekEntryEntity weekEntry, IEnumerable<int> idsWithValueChanges)
         {
-            await _authenticationManager.SetAccessToken(forced: false);
+            await _authenticationManager.SetAccessToken(testExpired: false);
             var startDate = weekEntry.StartDate;
             var endDate = weekEntry.EndDate;
             var entryInputs = weekEntry.EntryInputItemDataList
@@ -85,7 +85,7 @@ namespace Cydarex.Managers
 
         public async Task<WeekEntryEntity> FetchLastSalePeriodWeekEntry()
         {
-            await _authenticationManager.SetAccessToken(forced: false);
+            await _authenticationManager.SetAccessToken(testExpired: false);
             var valuesGrid = await FetchLastPeriodValuesGrid();
             if (!valuesGrid.Any())
             {
@@ -97,7 +97,7 @@ namespace Cydarex.Managers
 
         public async Task<WeekEntryEntity> FetchWeekEntry(DateTime startDate)
         {
-            await _authenticationManager.SetAccessToken(forced: false);
+            await _authenticationManager.SetAccessToken(testExpired: false);
             var valuesGrid = await FetchValuesGrid(startDate);
             var weekEntry = ExtractWeekEntry(valuesGrid);
             return weekEntry;

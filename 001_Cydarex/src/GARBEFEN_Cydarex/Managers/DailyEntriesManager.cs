@@ -12,7 +12,6 @@ using Cydarex.Models.ItemModels;
 using Cydarex.Services;
 using Cydarex.Utitlities;
 using Cydarex.Webservice;
-using Xamarin.CommunityToolkit.Extensions;
 using HelperMethodsUtil = Cydarex.Utitlities.HelperMethodsUtil;
 
 namespace Cydarex.Managers
@@ -59,7 +58,7 @@ namespace Cydarex.Managers
 
         public async Task<bool> IsLastWeekDataCompleted()
         {
-            await _authenticationManager.SetAccessToken(forceTokenRefresh: false);
+            await _authenticationManager.SetAccessToken(testExpired: false);
 
             IEnumerable<ValueGridResponse> valuesGrid = await FetchLastPeriodValuesGrid();
 
@@ -144,7 +143,7 @@ namespace Cydarex.Managers
 
         public async Task SubmitLastWeekData(IEnumerable<DayEntryEntity> lastWeekDayEntries)
         {
-            await _authenticationManager.SetAccessToken(forceTokenRefresh: false);
+            await _authenticationManager.SetAccessToken(testExpired: false);
             await SubmitDayEntries(lastWeekDayEntries);
             RemoveCachedEntries();
         }
@@ -193,7 +192,7 @@ namespace Cydarex.Managers
 
         public async Task SubmitDayEntry(DayEntryEntity dayEntryEntity, IEnumerable<int> entryTypeIdsWithChanges)
         {
-            await _authenticationManager.SetAccessToken(forceTokenRefresh: false);
+            await _authenticationManager.SetAccessToken(testExpired: false);
 
             DateTime startDate = dayEntryEntity.EntryDate;
             DateTime endDate = dayEntryEntity.EntryDate;
@@ -216,7 +215,7 @@ namespace Cydarex.Managers
         {
             int recordLimitCount = 24;
             
-            await _authenticationManager.SetAccessToken(forceTokenRefresh: false);
+            await _authenticationManager.SetAccessToken(testExpired: false);
             IEnumerable<MissingSalesResponse> response = await FetchMissingSales();
 
             List<MissingDataMonthCalendarModel> missingSalesCalendarItemList = new List<MissingDataMonthCalendarModel>();
@@ -502,7 +501,7 @@ namespace Cydarex.Managers
 
         private async Task<IEnumerable<ValueGridResponse>> FetchValuesGridForSpecificDate(DateTime entryDate)
         {
-            await _authenticationManager.SetAccessToken(forceTokenRefresh: false);
+            await _authenticationManager.SetAccessToken(testExpired: false);
             IEnumerable<ValueGridResponse> valuesGrid = await FetchValuesGrid(entryDate);
 
             return valuesGrid;

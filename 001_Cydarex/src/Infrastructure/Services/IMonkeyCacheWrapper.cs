@@ -14,7 +14,7 @@ namespace Cydarex.Services
 
         void SetEncryptionKey(string encrKey);
 
-        void RemoveFromCache(string[] key);
+        void RemoveFromCache(params string[] key);
 
         void RemoveAllFromCache();
     }

@@ -14,7 +14,7 @@ namespace Cydarex.Models.Entities
 
         public Guid CentreGuid { get; set; }
 
-        public Guid RetailerGuid { get; set; }
+        public Guid? RetailerGuid { get; set; }
 
         public CultureInfo CultureInfo { get; set; }
 

@@ -62,7 +62,7 @@ namespace Cydarex.Webservice
         {
             var httpClient = _httpClientFactory.CreateClient();
             // get key set from https://cognito-idp.{region}.amazonaws.com/{userPoolId}/.well-known/jwks.json
-            string keys_url = "https://cognito-idp." + region + ".amazonaws.com/"
+            string keys_url = (Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL") is string endpointUrl && endpointUrl.Length > 0 ? endpointUrl.TrimEnd('/') + "/" : "https://cognito-idp." + region + ".amazonaws.com/")
                                         + userPoolId + "/.well-known/jwks.json";
             var response = await httpClient.GetAsync(keys_url).ConfigureAwait(false);
             var json = await response.Content.ReadAsStringAsync();

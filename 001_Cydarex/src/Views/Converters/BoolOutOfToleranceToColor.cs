@@ -6,6 +6,8 @@ namespace Cydarex.Views.Converters
 {
     public partial class BoolOutOfToleranceToColorConverter : IValueConverter
     {
+        readonly Color defaultColor;
+
         public BoolOutOfToleranceToColorConverter()
         {
             defaultColor = App.GetResource<Color>("Black");

@@ -12,9 +12,13 @@ namespace Cydarex.Views.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChatPage : ContentPage
     {
+        private ChatPage _thisPage;
+
         private void InitializeComponent()
         {
             _thisPage = this;
+            NameScope.SetNameScope(this, new NameScope());
+            NameScope.GetNameScope(this).RegisterName("_thisPage", this);
 
             var appResources = Application.Current.Resources;
 
@@ -228,7 +232,7 @@ namespace Cydarex.Views.Pages
             chatList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("ChatItemList"));
 
             var chatItemTemplate = new DataTemplate();
-            var chatItemTemplateLoader = new di
+            var chatItemTemplateLoader = new ChatItemTemplate
             {
                 parentValues = new object[] { chatItemTemplate, chatList, listLayout, contentGrid, scrollView, refreshView, mainLayout, rootGrid, this },
                 root = this

@@ -2,17 +2,17 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Cydarex.Models;
 using Cydarex.Models.ItemModels;
-using Cydarex.ViewModels.Pages;
 using Cydarex.Views.Controls;
-using Cydarex.Views.Services;
-using Cydarex.ViewModels.Utils;
-using Cydarex.Utils;
-using Cydarex.Views.Renderers;
 
 namespace Cydarex.Views.Pages
 {
 	public partial class FootfallSummaryPage : ContentPage
 	{
+        public FootfallSummaryPage()
+        {
+            InitializeComponent();
+        }
+
         #region Template
         /// <summary>
         /// Returns the template for an announcement list item

@@ -4,7 +4,6 @@ using Cydarex.ViewModels.Weekly;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using Cydarex.Models.Weekly;
 
 namespace Cydarex.Views.Pages.Weekly
 {

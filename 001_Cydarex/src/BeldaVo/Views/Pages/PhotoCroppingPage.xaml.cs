@@ -1,6 +1,4 @@
 using Cydarex.Views.Controls;
-using Cydarex.Services.Api;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SkiaSharp;

@@ -1,6 +1,4 @@
 using Cydarex.Constants;
-using Cydarex.Helpers;
-using Cydarex.UserContext;
 using System.Linq;
 
 namespace Cydarex.Constants

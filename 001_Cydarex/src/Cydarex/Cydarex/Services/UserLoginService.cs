@@ -78,8 +78,8 @@ namespace Cydarex.Services
 
 		void SelectDynamicLogoStyle()
 		{
-			Application.Current.Resources["HomeImageStyle"] = _retailerInfoManager.RetailerInfo.IsCentreNORTEDOR ? Application.Current.Resources["NORTEDORHomeImageStyle"] :  Application.Current.Resources["DefaultHomeImageStyle"];
-			Application.Current.Resources["LogoImageStyle"] = _retailerInfoManager.RetailerInfo.IsCentreNORTEDOR ? Application.Current.Resources["NORTEDORLogoImageStyle"] : Application.Current.Resources["DefaultLogoImageStyle"];
+			Application.Current.Resources["HomeImageStyle"] = _retailerInfoManager.RetailerInfo.IsCentreCMK ? Application.Current.Resources["NORTEDORHomeImageStyle"] :  Application.Current.Resources["DefaultHomeImageStyle"];
+			Application.Current.Resources["LogoImageStyle"] = _retailerInfoManager.RetailerInfo.IsCentreCMK ? Application.Current.Resources["NORTEDORLogoImageStyle"] : Application.Current.Resources["DefaultLogoImageStyle"];
 		}
 	}
 }

@@ -3,7 +3,6 @@ using Cydarex.Constants;
 using Cydarex.Exceptions;
 using Cydarex.Managers;
 using Cydarex.Models.Entities;
-using Cydarex.Models.Extensions;
 using Cydarex.Models.ItemModels;
 using Cydarex.Models.Parameters;
 using Cydarex.Services;

@@ -10,7 +10,6 @@ using Cydarex.Extensions;
 using Cydarex.Managers;
 using Cydarex.Models.Enums;
 using Cydarex.Models.ItemModels;
-using Cydarex.Models.ItemModels.GenericItems;
 using Cydarex.Models.Parameters;
 using Cydarex.Services;
 using Xamarin.Forms;

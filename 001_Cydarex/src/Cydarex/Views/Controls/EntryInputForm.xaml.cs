@@ -70,18 +70,18 @@ namespace Cydarex.Views.Controls
                     if (questionControl is IInputControl inputControl)
                     {
                         if (questionControl is IInputControlWithValidation validationControl)
-                            validationControl.BindControlEntryProperty(bindingMode: BindingMode.TwoWay);
+                            validationControl.BindControlEntryProperty(".", bindingMode: BindingMode.TwoWay);
 
                         if (questionControl is IInputControlCloseAware closeAwareControl)
-                            closeAwareControl.BindControlIsClosedProperty(bindingMode: BindingMode.TwoWay);
+                            closeAwareControl.BindControlIsClosedProperty(nameof(EntryInputItemData.IsClosed), bindingMode: BindingMode.TwoWay);
 
                         if (questionControl is IInputControlOutOfToleranceAware outOfToleranceAwareControl)
-                            outOfToleranceAwareControl.BindControlIsOutOfToleranceProperty();
+                            outOfToleranceAwareControl.BindControlIsOutOfToleranceProperty(nameof(EntryInputItemData.IsOutToleranceSaleAmount));
 
                         if (questionControl is IInputControlSaleAmountChangeAware amountChangeAwareControl)
-                            amountChangeAwareControl.BindControlHasChangedSaleAmountProperty();
+                            amountChangeAwareControl.BindControlHasChangedSaleAmountProperty(nameof(EntryInputItemData.HasChangedSaleAmount));
 
-                        inputControl.BindControlValueProperty(bindingMode: BindingMode.TwoWay);
+                        inputControl.BindControlValueProperty(nameof(EntryInputItemData.Value), bindingMode: BindingMode.TwoWay);
                         questionControl.BindingContext = entryInputItemData;
 
                         if (questionControl is IInputControlCloseStateBroadcaster closeStateBroadcaster)

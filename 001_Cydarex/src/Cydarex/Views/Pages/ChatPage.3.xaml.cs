@@ -9,6 +9,9 @@ public partial class ChatPage
 #pragma warning disable 0169
 private sealed partial class ChatItemTemplate
 {
+internal object[] parentValues;
+internal ChatPage root;
+
 internal object LoadDataTemplate()
 {
 var templatedView = new ContentView();

@@ -1,4 +1,3 @@
-using Cydarex.ViewModels.Chats;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using Cydarex.Models.ItemModels.EventsModel;
-using Cydarex.ViewModels.Pages;
 using Cydarex.Views.Controls;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;

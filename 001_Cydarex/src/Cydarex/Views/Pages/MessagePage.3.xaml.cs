@@ -1,4 +1,3 @@
-using Cydarex.Interface;
 using Cydarex.Services;
 using System;
 using System.Reactive.Linq;
@@ -7,8 +6,6 @@ using Rg.Plugins.Popup.Services;
 using Cydarex.ViewModels;
 using Cydarex.Constants;
 using Cydarex.Views.Controls;
-using Cydarex.Model;
-using Applozic.Chat.Messages.Models;
 using static Cydarex.Views.Controls.IHasListView;
 using Cydarex.Models.ItemModels;
 

@@ -68,7 +68,7 @@ namespace Cydarex.ViewModels
             ShowNavigationBar = true;
 
             //  Subscribe to Messages
-            messagingHub.Subscribe(this, new() { "ReloadHistoricalSalesPage", "AmendmentOfHistorySalesEntry" });
+            messagingHub.Subscribe(this, new List<string>() { "ReloadHistoricalSalesPage", "AmendmentOfHistorySalesEntry" });
 
             _settingsFirstDayOfWeek = ((DailySalesRetailerEntity)(object)App.RetailerInfo).FirstDayOfWeek;
 

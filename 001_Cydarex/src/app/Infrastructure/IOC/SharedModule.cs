@@ -8,13 +8,10 @@ using Cydarex.Infrastructure.EnvironmentConfigurations;
 using Cydarex.Infrastructure.EntryDefinitions.Extensions;
 using Cydarex.Managers;
 using Cydarex.Services;
-using Cydarex.Services.EncryptionService;
 using Cydarex.Utitlities;
 using Cydarex.Webservice;
 using Cydarex.Webservices;
 using Microsoft.Extensions.Configuration;
-using Cydarex.Models.RequestModels;
-using Cydarex.Models.Store;
 using Acr.UserDialogs;
 using MonkeyCache;
 using Ninject.Modules;
@@ -140,7 +137,7 @@ namespace Cydarex.Infrastructure.IOC
         {
             IEnvironmentConfiguration config;
 
-            config = new ProductionConfiguration();
+            config = string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable(LocalConfiguration.ServerUrlSetting)) ? new ProductionConfiguration() : new LocalConfiguration();
 
             Bind<IEnvironmentConfiguration>().ToMethod(ctx => config).InSingletonScope();
 

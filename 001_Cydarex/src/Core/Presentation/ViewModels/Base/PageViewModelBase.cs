@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Cydarex.Constants;
 using Cydarex.Infrastructure;
-using Cydarex.Messages;
 using Cydarex.Models.Parameters;
 using Cydarex.Services;
 using Xamarin.Essentials;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using SkiaSharp;
 using Cydarex.Constants;
 using Cydarex.Infrastructure;
-using Cydarex.Messages;
 using Cydarex.Models.Parameters;
 using Cydarex.Services;
 using Cydarex.Views.Controls;

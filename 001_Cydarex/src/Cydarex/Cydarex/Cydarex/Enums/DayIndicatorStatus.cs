@@ -4,6 +4,9 @@ namespace Cydarex.Enums
     {
         EmptyAmount,
         Completed,
-        HasIssue
+        HasIssue,
+        Empty = EmptyAmount,
+        Missing = EmptyAmount,
+        Incompleted = HasIssue
     }
 }

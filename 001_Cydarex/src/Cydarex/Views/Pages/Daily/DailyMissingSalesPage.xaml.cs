@@ -1,5 +1,5 @@
 using Cydarex.Behaviors;
-using Cydarex.ViewModels.Base;
+using Cydarex.ViewModels;
 using Cydarex.Views.Controls;
 using Cydarex.Views.Converters;
 using PanCardView;
@@ -25,7 +25,7 @@ namespace Cydarex.Views.Pages
 
             if (BindingContext != null)
             {
-                BusyIndicator isBusy = (BindingContext as BaseViewModel)?.IsBusyIndicator;
+                PageViewModelBase isBusy = BindingContext as PageViewModelBase;
                 if (isBusy != null)
                 {
                     isBusy.IsBusy = true;
@@ -80,7 +80,7 @@ namespace Cydarex.Views.Pages
             dayFrame.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.Center });
             Resources.Add("dayFrame", dayFrame);
 
-            var carouselItemTemplate = new DataTemplate(LoadCarouselItemTemplate);
+            var carouselItemTemplate = new DataTemplate(CreateMissingDataMonthView);
             Resources.Add("carouselItemTemplate", carouselItemTemplate);
 
             var retailerNameLabel = new Label
@@ -180,6 +180,70 @@ namespace Cydarex.Views.Pages
             refreshView.SetBinding(RefreshView.CommandProperty, new Binding("RefreshPageCommand"));
 
             Content = refreshView;
+        }
+
+        static readonly string[] DayOfWeekHeaders =
+        {
+            "FirstDayOfWeekHeader",
+            "SecondDayOfWeekHeader",
+            "ThirdDayOfWeekHeader",
+            "FourthDayOfWeekHeader",
+            "FifthDayOfWeekHeader",
+            "SixthDayOfWeekHeader",
+            "SeventhDayOfWeekHeader"
+        };
+
+        // Month item: title with month and year, weekday header row and the weeks of the month
+        View CreateMissingDataMonthView()
+        {
+            var monthLayout = new StackLayout
+            {
+                VerticalOptions = LayoutOptions.StartAndExpand,
+                Padding = new Thickness(10, 0)
+            };
+
+            var monthSpan = new Span();
+            monthSpan.SetBinding(Span.TextProperty, "MonthName");
+            var yearSpan = new Span();
+            yearSpan.SetBinding(Span.TextProperty, "Year");
+
+            var titleLabel = new Label
+            {
+                Margin = new Thickness(0, 0, 0, 10),
+                FontFamily = "NS-B",
+                FontAttributes = FontAttributes.Bold,
+                FormattedText = new FormattedString
+                {
+                    Spans = { monthSpan, new Span { Text = " " }, yearSpan }
+                }
+            };
+            monthLayout.Children.Add(titleLabel);
+
+            var headerGrid = new Grid();
+            for (int column = 0; column < DayOfWeekHeaders.Length; column++)
+            {
+                headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+                var headerLabel = new Label { Style = LookupStyle("dayNumberStyle") };
+                headerLabel.SetBinding(Label.TextProperty, new Binding("BindingContext." + DayOfWeekHeaders[column], source: this));
+                Grid.SetColumn(headerLabel, column);
+                headerGrid.Children.Add(headerLabel);
+            }
+            monthLayout.Children.Add(headerGrid);
+
+            var weeksLayout = new StackLayout();
+            weeksLayout.SetBinding(BindableLayout.ItemsSourceProperty, "MissingDataCalendarWeeks");
+            BindableLayout.SetItemTemplate(weeksLayout, new DataTemplate(CreateWeekRow));
+            monthLayout.Children.Add(weeksLayout);
+
+            return monthLayout;
+        }
+
+        Style LookupStyle(string key)
+        {
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+                return (Style)value;
+            return (Style)Application.Current.Resources[key];
         }
     }
 }

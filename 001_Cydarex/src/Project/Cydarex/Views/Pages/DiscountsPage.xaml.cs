@@ -1,20 +1,13 @@
 using System;
 using System.ComponentModel;
-using Essential.Navigation;
 using FFImageLoading;
 using HtmlLabel.Plugin.Forms.PreCompiled;
-using Cydarex.Core;
-using Cydarex.Core.Services.Deals;
 using Cydarex.Models.ItemModels;
-using Cydarex.ViewModels.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using static Save360.Essential.Components.Services.Deals.DealsService;
-
 namespace Cydarex.Views.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DiscountsPage : ContentPage
     {
         public Action ScrollToTop { get; set; }
@@ -28,7 +21,7 @@ namespace Cydarex.Views.Pages
                 var storeNameLabel = new Label();
                 storeNameLabel.SetBinding(Label.TextProperty, nameof(DiscountItemModel.StoreName));
 
-                var detailsLabel = new HtmlLabel();
+                var detailsLabel = new HtmlLabel.Plugin.Forms.PreCompiled.HtmlLabel();
                 detailsLabel.SetBinding(Label.TextProperty, nameof(DiscountItemModel.DisplayedDetails));
 
                 var readMoreTap = new TapGestureRecognizer();
