@@ -375,7 +375,7 @@ namespace Xamarin.Forms.Platform.Android
             var dialog = StandInConsole.TopDialog;
             var page = TopPage();
             var names = new ResourceNames();
-            var input = page == null ? null : Find(page, nameOrPlaceholder, e => e is InputView, names) as InputView;
+            var input = page == null ? null : Find(page, nameOrPlaceholder, e => e is InputView, names) as InputView ?? CaptionedInput(page, nameOrPlaceholder);
             if (dialog != null && dialog.TakesInput &&
                 (input == null || string.Equals(nameOrPlaceholder, dialog.InputPlaceholder, StringComparison.OrdinalIgnoreCase) || nameOrPlaceholder == "input"))
             {
@@ -395,6 +395,24 @@ namespace Xamarin.Forms.Platform.Android
             input.Unfocus();
             return "typed into " + input.GetType().Name + " '" + nameOrPlaceholder + "'";
         });
+
+        /// <summary>The field a label names, as a person reads a form: the first input after a label with that text.</summary>
+        static InputView CaptionedInput(Page page, string caption)
+        {
+            var captions = new List<string>();
+            foreach (var element in Visible(page))
+            {
+                if (element is Label label && LabelText(label) is string text)
+                    captions.Add(OneLine(text).Trim());
+                else if (element is InputView input)
+                {
+                    if (captions.Any(c => string.Equals(c, caption, StringComparison.OrdinalIgnoreCase)))
+                        return input;
+                    captions.Clear();
+                }
+            }
+            return null;
+        }
 
         /// <summary>Pull-to-refresh on the first visible RefreshView (or pull-to-refresh ListView), or the one whose x:Name
         /// or content matches.</summary>
