@@ -28,6 +28,9 @@ namespace Cydarex.Host
                 throw new ArgumentException("No activity of the app opens " + link);
             UiThread.Start();
             Stop();
+            // Android gives .NET's LocalApplicationData as the app's own files folder
+            Environment.SetEnvironmentVariable("CYDAREX_APPDATA", Xamarin.Essentials.FileSystem.BaseDirectory);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Xamarin.Essentials.FileSystem.AppDataDirectory);
             return UiThread.Invoke(() =>
             {
                 Application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);

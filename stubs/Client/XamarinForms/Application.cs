@@ -302,11 +302,26 @@ namespace Xamarin.Forms
 
         public Task<Page> PopAsync() => PopAsync(true);
 
+        /// <summary>Animated, as Android's renderer does, the page leaves the stack once the UI work under way is done
+        /// (MainActivity.OnBackPressed still finds it on top after base.OnBackPressed).</summary>
         public Task<Page> PopAsync(bool animated)
         {
             if (InternalChildren.Count <= 1)
                 return Task.FromResult<Page>(null);
             var page = CurrentPage;
+            if (animated && Cydarex.Stubs.UiThread.IsCurrent)
+            {
+                var popped = new TaskCompletionSource<Page>();
+                Cydarex.Stubs.UiThread.Post(() =>
+                {
+                    if (page == CurrentPage)
+                        PopAsync(false);
+                    else
+                        InternalChildren.Remove(page);
+                    popped.SetResult(page);
+                });
+                return popped.Task;
+            }
             if (HasAppeared)
                 page.SendDisappearing();
             InternalChildren.Remove(page);

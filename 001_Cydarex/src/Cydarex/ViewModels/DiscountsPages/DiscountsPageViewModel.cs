@@ -461,6 +461,12 @@ namespace Cydarex.ViewModels
                             ShowLoadMoreButton = true;
                             NextToken = discountsData.NextToken;
                         }
+                        else
+                        {
+                            // the last page: nothing more to load
+                            ShowLoadMoreButton = false;
+                            NextToken = null;
+                        }
                         if (discountsData.DiscountData != null && discountsData.DiscountData.Any())
                         {
                             if (DiscountDataList != null && DiscountDataList.Any())
@@ -491,6 +497,12 @@ namespace Cydarex.ViewModels
                                     DiscountItemList.Add(discountItem);
                                 }
                             }
+
+                            // the list view holds a copy of a plain list: hand it the longer list anew
+                            var shownList = new List<DiscountItemModel>(DiscountItemList);
+                            if (DiscountItemList == UnfilteredDiscountItemList)
+                                UnfilteredDiscountItemList = shownList;
+                            DiscountItemList = shownList;
                         }
                     }
                 }
