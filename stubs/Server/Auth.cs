@@ -1,9 +1,12 @@
 // Part of the backend stand-in (stubs/Server): the Cognito user pool. The identity-provider calls in the AWS JSON 1.1
 // protocol (POST / with X-Amz-Target: AWSCognitoIdentityProviderService.<Operation>), the pool's JWKS, the hosted
-// /oauth2/token refresh grant, and the RS256 tokens themselves, signed with a key made when the server starts.
-// A plain sign-in stand-in: passwords are checked against the store, there is no SRP.
+// /oauth2/token refresh grant, and the RS256 tokens themselves, signed with the pool's key: made at the first start and
+// kept in the temp folder, so that, as with Cognito, tokens stay valid while the server is stopped and started again
+// (refresh tokens and the rest of the store are forgotten). A plain sign-in stand-in: passwords are checked against the
+// store, there is no SRP.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -19,10 +22,24 @@ namespace Cydarex.Server
     public class Auth
     {
         private readonly Store _store;
-        private readonly RSA _key = RSA.Create(2048);
-        private readonly string _kid = Guid.NewGuid().ToString("N");
+        private readonly RSA _key = RSA.Create();
+        private readonly string _kid;
 
-        public Auth(Store store) => _store = store;
+        public Auth(Store store)
+        {
+            _store = store;
+            var path = Path.Combine(Path.GetTempPath(), $"cydarex-{store.UserPoolId}-signing-key.pem");
+            if (!File.Exists(path))
+            {
+                // written beside and moved into place: servers starting at the same time all read one whole key
+                var made = path + "." + Guid.NewGuid().ToString("N");
+                using (var key = RSA.Create(2048)) File.WriteAllText(made, key.ExportRSAPrivateKeyPem());
+                try { File.Move(made, path); }
+                catch (IOException) { File.Delete(made); }
+            }
+            _key.ImportFromPem(File.ReadAllText(path));
+            _kid = Convert.ToHexString(SHA256.HashData(_key.ExportParameters(false).Modulus)).Substring(0, 32).ToLowerInvariant();
+        }
 
         public string Issuer => _store.BaseUrl + "/" + _store.UserPoolId;
 
@@ -45,6 +62,7 @@ namespace Cydarex.Server
                     if (token == null || !_store.RefreshTokens.TryGetValue(token, out var grant) || grant.ClientId != clientId) return Http.Json(new { error = "invalid_grant" }, 400);
                     var user = _store.UserBySub(grant.Sub);
                     if (user == null) return Http.Json(new { error = "invalid_grant" }, 400);
+                    _store.Print($"Cognito: tokens refreshed for {user.Email}");
                     return Http.Json(new
                     {
                         id_token = IdToken(user, clientId),

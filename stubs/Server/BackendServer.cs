@@ -162,20 +162,24 @@ namespace Cydarex.Server
         }
     }
 
-    /// <summary>`dotnet run -- [url] [--seed path]` or `--urls url`: starts the server and runs until Ctrl+C.</summary>
+    /// <summary>`dotnet run -- [url] [--seed path] [--token-lifetime seconds]` or `--urls url`: starts the server and runs
+    /// until Ctrl+C. The token lifetime (default one hour) is that of the pool's app client.</summary>
     public static class Program
     {
         public static async Task<int> Main(string[] args)
         {
             string url = BackendServer.DefaultUrl, seed = null;
+            int lifetime = 0;
             for (var i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--urls" && i + 1 < args.Length) url = args[++i].Split(';')[0];
                 else if (args[i].StartsWith("--urls=", StringComparison.Ordinal)) url = args[i].Substring(7).Split(';')[0];
                 else if (args[i] == "--seed" && i + 1 < args.Length) seed = args[++i];
+                else if (args[i] == "--token-lifetime" && i + 1 < args.Length) lifetime = int.Parse(args[++i]);
                 else if (!args[i].StartsWith("--", StringComparison.Ordinal) && i == 0) url = args[i];
             }
             var server = await BackendServer.StartAsync(url, seed);
+            if (lifetime > 0) server.Store.TokenLifetime = TimeSpan.FromSeconds(lifetime);
             Console.WriteLine($"Cydarex backend stand-in listening on {server.Url} (Ctrl+C to stop)");
             await server.WaitForShutdownAsync();
             await server.StopAsync();

@@ -95,6 +95,25 @@ namespace Cydarex.Tests
             TextScreen.Execute("tap Sign In");
         }
 
+        /// <summary>Waits until the condition holds (a printed line, a page of some type, what the server stores...).</summary>
+        public void WaitUntil(Func<bool> condition, string what, int seconds = 40)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > until)
+                    throw new TimeoutException($"Not {what} within {seconds} s. Screen:\n{Screen}\nConsole:\n{string.Join("\n", StandInConsole.Lines.TakeLast(20))}");
+                Thread.Sleep(100);
+            }
+        }
+
+        public void WaitForLine(string text) => WaitUntil(() => StandInConsole.Lines.Any(l => l.Contains(text)), $"a line '{text}'");
+
+        /// <summary>The backend stops; StartServerAsync brings it back on the same address, with its seed data and signing key.</summary>
+        public Task StopServerAsync() => Server.StopAsync();
+
+        public async Task StartServerAsync() => Server = await BackendServer.StartAsync(Server.Url);
+
         public async ValueTask DisposeAsync()
         {
             AndroidHost.Stop();

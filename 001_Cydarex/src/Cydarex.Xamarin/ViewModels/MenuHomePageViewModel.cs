@@ -562,7 +562,7 @@ namespace Cydarex.ViewModels
 
         private void SetSalesEntryButtonOpacity()
         {
-            bool isNotAllowed = App.RetailerInfo.CollectionType != SaleCollectionType.DailyInput
+            bool isNotAllowed = App.RetailerInfo?.CollectionType != SaleCollectionType.DailyInput
                                                     || HasError
                                                     || !IsCurrentlyParticipating
                                                     || IsNetworkOffline;
@@ -578,7 +578,7 @@ namespace Cydarex.ViewModels
 
         private void SetSalesHistoryButtonOpacity()
         {
-            bool isNotAllowed = App.RetailerInfo.CollectionType != SaleCollectionType.DailyInput
+            bool isNotAllowed = App.RetailerInfo?.CollectionType != SaleCollectionType.DailyInput
                                                     || HasError
                                                     || !IsCurrentlyParticipating
                                                     || IsNetworkOffline;
