@@ -9,7 +9,7 @@ namespace Cydarex.Host
 {
     public static class Program
     {
-        const string Help = "commands: tap <text or x:Name> | type <x:Name or placeholder>: <text> | refresh [name] | back | screen | quit";
+        const string Help = "commands: tap <text or x:Name> | type <x:Name or placeholder>: <text> | refresh [name] | swipe [left|right] [name] | offline | online | back | screen | quit";
 
         static readonly object output = new object();
         static string shown;
@@ -58,6 +58,10 @@ namespace Cydarex.Host
                             break;
                         case "screen":
                             Show(TextScreen.Render(), true);
+                            break;
+                        case "offline":
+                        case "online":
+                            Xamarin.Essentials.Connectivity.SetNetworkAccess(command.ToLowerInvariant() == "offline" ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet);
                             break;
                         default:
                             lock (output)

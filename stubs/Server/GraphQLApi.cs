@@ -76,7 +76,7 @@ namespace Cydarex.Server
 
     public class GraphQLApi
     {
-        private const int NewsPageSize = 5, DiscountPageSize = 5, EventPageSize = 10, MessagePageSize = 10;
+        private const int NewsPageSize = 5, DiscountPageSize = 5, EventPageSize = 4, MessagePageSize = 10;
         private static readonly JsonSerializerOptions StructureJson = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         private readonly BackendServer _server;

@@ -75,8 +75,11 @@ namespace Android.App
                 bool wantPortrait = value == ScreenOrientation.Portrait || value == ScreenOrientation.SensorPortrait;
                 bool wantLandscape = value == ScreenOrientation.Landscape || value == ScreenOrientation.SensorLandscape;
                 if (portrait && wantLandscape || !portrait && wantPortrait)
+                {
                     Xamarin.Essentials.DeviceDisplay.SetMainDisplayInfo(new Xamarin.Essentials.DisplayInfo(display.Height, display.Width, display.Density,
                         wantPortrait ? Xamarin.Essentials.DisplayOrientation.Portrait : Xamarin.Essentials.DisplayOrientation.Landscape));
+                    Cydarex.Stubs.StandInConsole.Print("Screen: turned to " + (wantPortrait ? "portrait" : "landscape"));
+                }
             }
         }
 

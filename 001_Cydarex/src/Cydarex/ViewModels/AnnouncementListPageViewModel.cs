@@ -95,6 +95,7 @@ namespace Cydarex.ViewModels
                 await base.Initialize();
                 await LoadProperties();
                 OnPropertyChanged(nameof(IsPullToRefreshEnabled));
+                OnPropertyChanged(nameof(EnableMoreButton));
             });
             return Task.CompletedTask;
         }
@@ -104,6 +105,7 @@ namespace Cydarex.ViewModels
             base.OnConnectivityStateChanged(isOnline);
             await LoadProperties();
             OnPropertyChanged(nameof(IsPullToRefreshEnabled));
+            OnPropertyChanged(nameof(EnableMoreButton));
         }
         
         private void OnReadMoreClicked(AnnouncementDataItemModel data)
@@ -272,7 +274,7 @@ namespace Cydarex.ViewModels
                     if (HasAnnouncements && !replaceExisting)
                     {
                         var newsFeedDataList = _announcementsManager.GetAnnouncementDataFromCache(AnnouncementType.Centre);
-                        AnnouncementDataEntity lastAnnouncement = newsFeedDataList.Where(c => !string.IsNullOrEmpty(c.NextToken)).LastOrDefault();
+                        AnnouncementDataEntity lastAnnouncement = newsFeedDataList.LastOrDefault();
                         if (lastAnnouncement != null)
                         {
                             AnnouncementListAddRangeItems(lastAnnouncement);

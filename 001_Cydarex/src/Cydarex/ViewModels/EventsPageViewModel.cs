@@ -489,7 +489,7 @@ namespace Cydarex.ViewModels
         {
             ObservableCollection<EventDataModel> interestedEventsDataList = await QueryInterestedEventsData();
 
-            if ( interestedEventsDataList != null && interestedEventsDataList.Any() )
+            if ( interestedEventsDataList != null )
             {
                 InterestedEventsDataList = interestedEventsDataList;
                 HasInterestedEvents = InterestedEventsDataList.Any();
@@ -574,18 +574,15 @@ namespace Cydarex.ViewModels
                 {
                     ClearErrors();
 
-                    string startDate = DateTime.Now.AddYears(10).ToString("o");
-                    string endDate = DateTime.Now.AddYears(20).ToString("o");
+                    string startDate = DateTime.UtcNow.AddDays(-1).ToString("o");
+                    string endDate = DateTime.UtcNow.AddYears(10).ToString("o");
 
-                    EventsData upcomingEventsData = await _graphQLManager.QueryThumbedEventsData(startDate, endDate, false, UpcomingNextToken);
+                    EventsData upcomingEventsData = await _graphQLManager.QueryEventsData(startDate, endDate, false, UpcomingNextToken);
 
                     if ( upcomingEventsData != null )
                     {
-                        if ( !string.IsNullOrEmpty(upcomingEventsData.NextToken) )
-                        {
-                            ShowLoadMoreUpcomingButton = true;
-                            UpcomingNextToken = upcomingEventsData.NextToken;
-                        }
+                        ShowLoadMoreUpcomingButton = !string.IsNullOrEmpty(upcomingEventsData.NextToken);
+                        UpcomingNextToken = upcomingEventsData.NextToken;
 
                         List<EventData> upcomingEvents = upcomingEventsData.Events;
 
@@ -702,18 +699,15 @@ namespace Cydarex.ViewModels
                 {
                     ClearErrors();
 
-                    string startDate = DateTime.UtcNow.AddYears(-20).ToString("o");
-                    string endDate = DateTime.UtcNow.AddYears(-10).ToString("o");
+                    string startDate = DateTime.UtcNow.AddYears(-10).ToString("o");
+                    string endDate = DateTime.UtcNow.AddDays(-1).ToString("o");
 
-                    EventsData pastEventsData = await _graphQLManager.QueryThumbedEventsData(startDate, endDate, true, PastNextToken); 
+                    EventsData pastEventsData = await _graphQLManager.QueryEventsData(startDate, endDate, true, PastNextToken); 
 
                     if (pastEventsData != null)
                     {
-                        if (!string.IsNullOrEmpty(pastEventsData.NextToken))
-                        {
-                            ShowLoadMorePastButton = true;
-                            PastNextToken = pastEventsData.NextToken;
-                        }
+                        ShowLoadMorePastButton = !string.IsNullOrEmpty(pastEventsData.NextToken);
+                        PastNextToken = pastEventsData.NextToken;
 
                         List<EventData> pastEvents = pastEventsData.Events;
 
@@ -829,18 +823,15 @@ namespace Cydarex.ViewModels
                 {
                     ClearErrors();
 
-                    string startDate = DateTime.Now.AddYears(20).ToString("o");
-                    string endDate = DateTime.Now.AddYears(10).ToString("o");
+                    string startDate = DateTime.UtcNow.AddMonths(-1).ToString("o");
+                    string endDate = DateTime.UtcNow.AddYears(10).ToString("o");
 
                     EventsData interestedEventsData = await _graphQLManager.QueryThumbedEventsData(startDate, endDate, false, InterestedNextToken);
 
                     if ( interestedEventsData != null )
                     {
-                        if ( !string.IsNullOrEmpty(interestedEventsData.NextToken) )
-                        {
-                            ShowLoadMoreInterestedButton = true;
-                            InterestedNextToken = interestedEventsData.NextToken;
-                        }
+                        ShowLoadMoreInterestedButton = !string.IsNullOrEmpty(interestedEventsData.NextToken);
+                        InterestedNextToken = interestedEventsData.NextToken;
 
                         List<EventData> interestedEvents = interestedEventsData.Events;
 

@@ -368,7 +368,7 @@ namespace Cydarex.ViewModels
             {
                 var latestAnnouncementsFromCache = _announcementsDataManager.GetAnnouncementDataFromCache(AnnouncementType.Springboard);
 
-                var lastAnnouncements = latestAnnouncementsFromCache.Where(c => !string.IsNullOrEmpty(c.NextToken)).LastOrDefault();
+                var lastAnnouncements = latestAnnouncementsFromCache.LastOrDefault();
 
                 if (lastAnnouncements != null)
                 {

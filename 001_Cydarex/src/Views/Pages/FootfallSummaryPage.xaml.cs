@@ -11,6 +11,7 @@ namespace Cydarex.Views.Pages
         public FootfallSummaryPage()
         {
             InitializeComponent();
+            _announcementsList.ItemTemplate = AnnouncementTemplate;
         }
 
         #region Template

@@ -1,3 +1,4 @@
+using Cydarex.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -9,6 +10,19 @@ namespace Cydarex.Views.Pages
         public WebPage()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The hardware back button goes back as the Back button does (the page it returns to turns upright again)
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            if (BindingContext is WebPageViewModel viewModel)
+            {
+                viewModel.NavigateBackCommand.Execute(null);
+                return true;
+            }
+            return base.OnBackButtonPressed();
         }
     }
 }

@@ -438,6 +438,19 @@ namespace Xamarin.Forms.Platform.Android
             }
         });
 
+        /// <summary>A person's swipe on the first visible card carousel (PanCardView), or the one whose x:Name or content
+        /// matches: "left" brings the next card, "right" the previous one.</summary>
+        public static string Swipe(string direction, string nameOrText = null) => UiThread.Invoke(() =>
+        {
+            var page = TopPage() ?? throw new InvalidOperationException("There is no page");
+            var names = new ResourceNames();
+            var cards = Visible(page).OfType<PanCardView.CardsView>()
+                .FirstOrDefault(c => nameOrText == null || NamesOf(c, names).Contains(nameOrText) || Find(c, nameOrText, e => true, names) != null)
+                ?? throw new InvalidOperationException("Nothing to swipe on " + page.GetType().Name);
+            cards.SelectedIndex += direction == "right" ? -1 : 1;
+            return $"swiped {direction}: card {cards.SelectedIndex + 1} of {cards.ItemsCount}";
+        });
+
         /// <summary>The element a person would tap for this name (for tests that need to look closer).</summary>
         public static Element Find(string textOrName) => UiThread.Invoke(() =>
         {
@@ -445,7 +458,7 @@ namespace Xamarin.Forms.Platform.Android
             return page == null ? null : Find(page, textOrName, e => true, new ResourceNames());
         });
 
-        /// <summary>Runs one command line — "tap X", "type X: text" (or "type X text"), "refresh [X]", "screen" — and returns
+        /// <summary>Runs one command line — "tap X", "type X: text" (or "type X text"), "refresh [X]", "swipe [left|right] [X]", "screen" — and returns
         /// what happened followed by the screen. "back" and "quit" belong to the host (the activity).</summary>
         public static string Execute(string commandLine)
         {
@@ -471,12 +484,17 @@ namespace Xamarin.Forms.Platform.Android
                     case "refresh":
                         result = Refresh(rest.Length == 0 ? null : rest);
                         break;
+                    case "swipe":
+                        var parts = rest.Split(' ', 2);
+                        bool hasDirection = parts[0] == "left" || parts[0] == "right";
+                        result = Swipe(hasDirection ? parts[0] : "left", hasDirection ? (parts.Length > 1 ? parts[1] : null) : (rest.Length == 0 ? null : rest));
+                        break;
                     case "":
                     case "screen":
                         result = null;
                         break;
                     default:
-                        result = "unknown command: " + verb + " (tap, type, refresh, screen, back, quit)";
+                        result = "unknown command: " + verb + " (tap, type, refresh, swipe, screen, back, quit)";
                         break;
                 }
             }
