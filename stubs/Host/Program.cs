@@ -9,7 +9,7 @@ namespace Cydarex.Host
 {
     public static class Program
     {
-        const string Help = "commands: tap <text or x:Name> | type <x:Name or placeholder>: <text> | refresh [name] | swipe [left|right] [name] | offline | online | back | screen | quit";
+        const string Help = "commands: tap <text or x:Name> | type <x:Name or placeholder>: <text> | refresh [name] | swipe [left|right] [name] | network <none|internet> | back | screen | quit";
 
         static readonly object output = new object();
         static string shown;
@@ -59,9 +59,9 @@ namespace Cydarex.Host
                         case "screen":
                             Show(TextScreen.Render(), true);
                             break;
-                        case "offline":
-                        case "online":
-                            Xamarin.Essentials.Connectivity.SetNetworkAccess(command.ToLowerInvariant() == "offline" ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet);
+                        case "network none":
+                        case "network internet":
+                            Xamarin.Essentials.Connectivity.SetNetworkAccess(command.EndsWith("none") ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet);
                             break;
                         default:
                             lock (output)
