@@ -49,6 +49,7 @@ namespace Cydarex.Tests
         /// <summary>The app's process ends and starts again (same data, same server).</summary>
         public void Restart(string link = null)
         {
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             AndroidHost.Stop();
             UiThread.Start();
             UiThread.Invoke(() =>
@@ -58,7 +59,6 @@ namespace Cydarex.Tests
             });
             StandInConsole.Reset();
             App.RetailerInfo = null;
-            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             AndroidHost.Start(link);
         }
 
