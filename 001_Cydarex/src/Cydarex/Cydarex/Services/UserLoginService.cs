@@ -69,10 +69,10 @@ namespace Cydarex.Services
 
 		private void DeleteLocallySavedProfileImages()
 		{
-			var profilePath = HelperMethodsUtil.GetFilenameWithPath("mivitro_profile_photo.jpg");
+			var profilePath = HelperMethodsUtil.GetFilenameWithPath("sb360_profile_photo.jpg");
 			_fileHandler.DeleteFile(profilePath);
 
-			var verifiedProfilePath = HelperMethodsUtil.GetFilenameWithPath("mivitro_profile_photo_verified.jpg");
+			var verifiedProfilePath = HelperMethodsUtil.GetFilenameWithPath("sb360_profile_photo_verified.jpg");
 			_fileHandler.DeleteFile(verifiedProfilePath);
 		}
 
