@@ -9,7 +9,7 @@ namespace Cydarex.Host
 {
     public static class Program
     {
-        const string Help = "commands: tap <text or x:Name> | type <x:Name or placeholder>: <text> | refresh [name] | back | screen | quit";
+        const string Help = "commands: tap <text or x:Name> | hold <text or x:Name> | type <x:Name or placeholder>: <text> | refresh [name] | network <none|internet> | back | screen | quit";
 
         static readonly object output = new object();
         static string shown;
@@ -58,6 +58,10 @@ namespace Cydarex.Host
                             break;
                         case "screen":
                             Show(TextScreen.Render(), true);
+                            break;
+                        case "network none":
+                        case "network internet":
+                            Xamarin.Essentials.Connectivity.SetNetworkAccess(command.EndsWith("none") ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet);
                             break;
                         default:
                             lock (output)

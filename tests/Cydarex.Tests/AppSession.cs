@@ -50,6 +50,7 @@ namespace Cydarex.Tests
         public void Restart(string link = null)
         {
             AndroidHost.Stop();
+            Connectivity.ForgetListeners();
             UiThread.Start();
             UiThread.Invoke(() =>
             {

@@ -53,6 +53,9 @@ namespace Xamarin.Essentials
 
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
 
+        /// <summary>Tests: the app's process ends (a restart in the same test process), and its listeners with it.</summary>
+        public static void ForgetListeners() => ConnectivityChanged = null;
+
         /// <summary>Host/tests: the network comes or goes. Raises ConnectivityChanged when the state changes.</summary>
         public static void SetNetworkAccess(NetworkAccess networkAccess)
         {

@@ -112,7 +112,7 @@ namespace Cydarex.Managers
                 var dataToRetain = new List<MessageData>();
                 var dataWithExisitingChatId = dataFromCache.Where(c => c.ChatId == chatIdToAdd);
 
-                dataToRetain = dataFromCache.Except(dataWithExisitingChatId).ToList();
+                dataToRetain = dataFromCache.ToList();
 
                 if (dataToRetain != null && dataToRetain.Any())
                 {

@@ -34,7 +34,7 @@ namespace Cydarex.Models.ItemModels
         private string SetStatus()
         {
             string result = "Not Sent";
-            if (Sent && Delivered && Seen)
+            if (Sent && Seen)
             {
                 result = "Seen";
             }

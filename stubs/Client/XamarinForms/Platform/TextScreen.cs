@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Forms' Android platform renderers (Xamarin.Forms.Platform.Android): nothing is drawn on a
 // device, so the current screen is rendered as text — the top popup (through PopupStack, which the Rg.Plugins.Popup
 // stand-in sets), else the top modal page, else the top page of MainPage — with the open dialog of the stand-in console
-// above it; and a person's actions are performed on it: Tap, Type, Refresh and the back button. Everything runs on
+// above it; and a person's actions are performed on it: Tap, LongPress, Type, Refresh and the back button. Everything runs on
 // Cydarex.Stubs.UiThread so it never races the app. No Android types are used here.
 using System;
 using System.Collections.Generic;
@@ -283,6 +283,25 @@ namespace Xamarin.Forms.Platform.Android
             return Perform(element);
         });
 
+        /// <summary>A person's long press on the element named as for Tap: the nearest view (it or an ancestor) with a
+        /// Xamarin.CommunityToolkit TouchEffect long-press command runs it.</summary>
+        public static string LongPress(string textOrName) => UiThread.Invoke(() =>
+        {
+            var page = TopPage() ?? throw new InvalidOperationException("There is no page to press on");
+            var names = new ResourceNames();
+            var element = Find(page, textOrName, e => e is VisualElement, names)
+                          ?? throw new InvalidOperationException($"Nothing named '{textOrName}' to press on {page.GetType().Name}. Visible: {VisibleNames(page, names)}");
+            for (var e = element; e != null && !(e is Page); e = e.Parent)
+                if (e.GetValue(CommunityToolkit.Effects.TouchEffect.LongPressCommandProperty) is System.Windows.Input.ICommand command)
+                {
+                    var parameter = e.GetValue(CommunityToolkit.Effects.TouchEffect.LongPressCommandParameterProperty);
+                    if (command.CanExecute(parameter))
+                        command.Execute(parameter);
+                    return "long-pressed " + textOrName;
+                }
+            return "long-pressed " + textOrName + ": nothing reacts to it";
+        });
+
         /// <summary>Whether a tap on the element would do something.</summary>
         static bool Reacts(Element element)
         {
@@ -445,7 +464,7 @@ namespace Xamarin.Forms.Platform.Android
             return page == null ? null : Find(page, textOrName, e => true, new ResourceNames());
         });
 
-        /// <summary>Runs one command line — "tap X", "type X: text" (or "type X text"), "refresh [X]", "screen" — and returns
+        /// <summary>Runs one command line — "tap X", "hold X" (long press), "type X: text" (or "type X text"), "refresh [X]", "screen" — and returns
         /// what happened followed by the screen. "back" and "quit" belong to the host (the activity).</summary>
         public static string Execute(string commandLine)
         {
@@ -468,6 +487,9 @@ namespace Xamarin.Forms.Platform.Android
                             throw new InvalidOperationException("usage: type <x:Name or placeholder>: <text>");
                         result = Type(rest.Substring(0, split).Trim(), rest.Substring(split + 1).TrimStart());
                         break;
+                    case "hold":
+                        result = LongPress(rest);
+                        break;
                     case "refresh":
                         result = Refresh(rest.Length == 0 ? null : rest);
                         break;
@@ -476,7 +498,7 @@ namespace Xamarin.Forms.Platform.Android
                         result = null;
                         break;
                     default:
-                        result = "unknown command: " + verb + " (tap, type, refresh, screen, back, quit)";
+                        result = "unknown command: " + verb + " (tap, hold, type, refresh, screen, back, quit)";
                         break;
                 }
             }

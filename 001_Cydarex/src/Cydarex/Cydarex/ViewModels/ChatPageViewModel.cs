@@ -680,6 +680,7 @@ namespace Cydarex.ViewModels
                                 Created = string.Empty,
                                 RetailerName = RetailerName,
                                 Message = searchMessage.Content,
+                                MessageId = searchMessage.MessageId,
                                 Status = string.Empty,
                                 Timestamp = searchMessage.TimeStamp
                             };
@@ -731,6 +732,7 @@ namespace Cydarex.ViewModels
             MessagePageParam param = new MessagePageParam
             {
                 ChatId = chatItemModel.ChatId,
+                MessageId = chatItemModel.MessageId,
                 ChatTitle = chatItemModel.Title,
                 ChatType = chatItemModel.ChatType,
                 TimeStamp = chatItemModel.Timestamp,

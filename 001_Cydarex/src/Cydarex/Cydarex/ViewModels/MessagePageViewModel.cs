@@ -468,7 +468,19 @@ namespace Cydarex.ViewModels
             List<MessageData> offlineSentMessages = _messageDataManager.GetOfflineSentMessageDataFromCache();
             if (offlineSentMessages != null && offlineSentMessages.Any())
             {
-                await SetUserMessagesToSentFromCache(offlineSentMessages);
+                try
+                {
+                    await SetUserMessagesToSentFromCache(offlineSentMessages);
+                }
+                catch (UnAuthorizedException)
+                {
+                    await ShowAuthenticationPage();
+                }
+                catch (Exception e)
+                {
+                    InfoPopupDialogParam infoParam = new InfoPopupDialogParam() { UserEmail = _userInfoManager?.UserInfo?.Email.ToString() ?? "N/A", CentreName = CentreName ?? "N/A", RetailerName = RetailerName ?? "N/A" };
+                    LogError(e); AddToErrorMessageList(infoParam, new string[] { e.Message }, "");
+                }
             }
         }
 
