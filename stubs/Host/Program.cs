@@ -9,7 +9,7 @@ namespace Cydarex.Host
 {
     public static class Program
     {
-        const string Help = "commands: tap <text or x:Name> | type <x:Name or placeholder>: <text> | refresh [name] | swipe [left|right] [name] | network <none|internet> | back | screen | quit";
+        const string Help = "commands: tap <text or x:Name> | hold <text or x:Name> | type <x:Name or placeholder>: <text> | refresh [name] | swipe [left|right] [name] | network <none|internet> | back | screen | quit";
 
         static readonly object output = new object();
         static string shown;

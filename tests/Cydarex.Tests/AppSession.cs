@@ -51,6 +51,7 @@ namespace Cydarex.Tests
         {
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             AndroidHost.Stop();
+            Connectivity.ForgetListeners();
             UiThread.Start();
             UiThread.Invoke(() =>
             {
