@@ -361,7 +361,8 @@ namespace Xamarin.Forms
                 return true;
             if (InternalChildren.Count > 1)
             {
-                PopAsync();
+                // as on Android, the page animates out and leaves the stack after this back press has been handled
+                Cydarex.Stubs.UiThread.Post(() => PopAsync());
                 return true;
             }
             return base.OnBackButtonPressed();

@@ -31,10 +31,10 @@ namespace Cydarex.Constants
         /// </summary>
         public static readonly IDictionary<string, Type> EntryTypeControlMap = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
         {
-            { DecimalDataType, typeof(VarcharInputControl) },
-            { IntDataType, typeof(VarcharInputControl) },
+            { DecimalDataType, typeof(DecimalInputControl) },
+            { IntDataType, typeof(IntInputControl) },
             { VarcharDataType, typeof(VarcharInputControl) },
-            { BitDataType, typeof(VarcharInputControl) }
+            { BitDataType, typeof(BitInputControl) }
         };
     }
 }
