@@ -2,7 +2,8 @@
 // MissingSales, POST Sales) and POST alert/ValidateContactAssociation, computed from the store with the app's period rules:
 // a daily retailer's collection period is the week starting on its WeekStart (one entry per day), a weekly retailer's is
 // that week (one entry), a monthly retailer's the calendar month; the last complete period is the week holding today-7
-// (DateTimeUtil.GetDatesOfWeek(Today.AddDays(-7), WeekStart)) or last month, as the app works it out.
+// (DateTimeUtil.GetDatesOfWeek(Today.AddDays(-7), WeekStart)) or last month, as the app works it out. POST Sales takes
+// the value of one whole entry: StartDate and EndDate are its day (daily), or the first and last day of its week or month.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -281,6 +282,9 @@ namespace Cydarex.Server
             if (start == null || end == null || end < start) return (400, "Invalid StartDate or EndDate");
             var key = Periods.EntryKey(r, start.Value);
             if (key < r.StartDate || start.Value > DateTime.Today) return (400, "The date is outside the retailer's collection period");
+            var period = Periods.Kind(r) == PeriodKind.Day ? (Start: start.Value, End: start.Value) : Periods.Holding(r, start.Value);
+            if (start.Value != period.Start || end.Value != period.End)
+                return (400, $"StartDate and EndDate must be those of the collection period ({period.Start:yyyy-MM-dd} to {period.End:yyyy-MM-dd})");
 
             if (!string.IsNullOrEmpty(value))
             {

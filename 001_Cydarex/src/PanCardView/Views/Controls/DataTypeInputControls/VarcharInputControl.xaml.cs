@@ -24,7 +24,7 @@ namespace Cydarex.Views.Controls.DataTypeInputControls
         public static readonly BindableProperty HasChangedSaleAmountProperty =
             BindableProperty.Create(nameof(HasChangedSaleAmount), typeof(bool), typeof(VarcharInputControl), propertyChanged: OnHasChangedSaleAmountPropertyChanged, defaultBindingMode: BindingMode.OneWay);
 
-        private static ICommand _broadcastValueChangeCommand;
+        private ICommand _broadcastValueChangeCommand;
 
         public VarcharInputControl()
         {
@@ -42,7 +42,7 @@ namespace Cydarex.Views.Controls.DataTypeInputControls
             {
                 var validator = App.GetService<IDataValidator>();
                 validator.ValidateOnToleranceCheck(owner.IsOutToleranceSaleAmount, owner.InputEntry);
-                _broadcastValueChangeCommand?.Execute(null);
+                owner._broadcastValueChangeCommand?.Execute(null);
             }
         }
         public string Value
@@ -104,7 +104,7 @@ namespace Cydarex.Views.Controls.DataTypeInputControls
             {
                 var validator = App.GetService<IDataValidator>();
                 validator.ValidateOnToleranceCheck(control.IsOutToleranceSaleAmount, control.InputEntry);
-                _broadcastValueChangeCommand?.Execute(null);
+                control._broadcastValueChangeCommand?.Execute(null);
             }
         }
         public void BindControlValueProperty(string path, BindingMode bindingMode = BindingMode.Default)
