@@ -376,8 +376,7 @@ namespace Xamarin.Forms
                 return true;
             if (InternalChildren.Count > 1)
             {
-                // as on Android, the page animates out and leaves the stack after this back press has been handled
-                Cydarex.Stubs.UiThread.Post(() => PopAsync());
+                PopAsync();
                 return true;
             }
             return base.OnBackButtonPressed();

@@ -38,18 +38,21 @@ namespace Cydarex.Services
 
         public void SetLoginLauncherPageAsMainPage() => SetMainPage<LoginLauncherPage>();
 
-        public void SetTempPageAsMainPage() => App.SetMainPage(_pageFactory.GetInitialTempPage());
+        public void SetTempPageAsMainPage() => Device.BeginInvokeOnMainThread(() => App.SetMainPage(_pageFactory.GetInitialTempPage()));
 
         public void SetMenuHomePageAsMainPage() => SetMainPage<MenuHomePage>();
 
-        public async void SetInitErrorPageAsMainPage(InitErrorPageParam param)
+        public void SetInitErrorPageAsMainPage(InitErrorPageParam param)
         {
-            ShowAsMainPage(await _pageFactory.GetPageWithViewModel(typeof(InitErrorPage), param));
+            Device.BeginInvokeOnMainThread(async () => ShowAsMainPage(await _pageFactory.GetPageWithViewModel(typeof(InitErrorPage), param)));
         }
 
-        private async void SetMainPage<TPage>()
+        /// <summary>
+        /// The main page changes on the main thread, whichever thread asks (e.g. a sign-out after a background load)
+        /// </summary>
+        private void SetMainPage<TPage>()
         {
-            ShowAsMainPage(await _pageFactory.GetPageWithViewModel<TPage>());
+            Device.BeginInvokeOnMainThread(async () => ShowAsMainPage(await _pageFactory.GetPageWithViewModel<TPage>()));
         }
 
         private void ShowAsMainPage(Page page)
