@@ -414,7 +414,7 @@ namespace Cydarex.ViewModels
             if (!Preferences.Get("IsSubscribedToMessage", false))
             {
                 await SubscribeToSendMessage();
-                Preferences.Get("IsSubscribedToMessage", true);
+                Preferences.Set("IsSubscribedToMessage", true);
             }
 
             if (!Preferences.Get("IsSubscribedToChat", false))
@@ -423,7 +423,7 @@ namespace Cydarex.ViewModels
                 await SubscribeToDeleteUserFromChat();
                 await SubscribeToChatEdited();
                 await SubscribeToChatDeleted();
-                Preferences.Get("IsSubscribedToChat", true);
+                Preferences.Set("IsSubscribedToChat", true);
             }
         }
         private async Task SubscribeToSendMessage()
