@@ -132,10 +132,6 @@ namespace Amazon.CognitoIdentityProvider
             ["NotAuthorizedException"] = (m, t, c, r, s) => new NotAuthorizedException(m, t, c, r, s),
             ["UserNotFoundException"] = (m, t, c, r, s) => new UserNotFoundException(m, t, c, r, s),
             ["UserNotConfirmedException"] = (m, t, c, r, s) => new UserNotConfirmedException(m, t, c, r, s),
-            ["CodeMismatchException"] = (m, t, c, r, s) => new CodeMismatchException(m, t, c, r, s),
-            ["InvalidPasswordException"] = (m, t, c, r, s) => new InvalidPasswordException(m, t, c, r, s),
-            ["InvalidParameterException"] = (m, t, c, r, s) => new InvalidParameterException(m, t, c, r, s),
-            ["ExpiredCodeException"] = (m, t, c, r, s) => new ExpiredCodeException(m, t, c, r, s),
         };
     }
 
@@ -166,30 +162,6 @@ namespace Amazon.CognitoIdentityProvider.Model
     public class UserNotConfirmedException : AmazonCognitoIdentityProviderException
     {
         public UserNotConfirmedException(string message, ErrorType errorType, string errorCode, string requestId, HttpStatusCode statusCode)
-            : base(message, errorType, errorCode, requestId, statusCode) { }
-    }
-
-    public class CodeMismatchException : AmazonCognitoIdentityProviderException
-    {
-        public CodeMismatchException(string message, ErrorType errorType, string errorCode, string requestId, HttpStatusCode statusCode)
-            : base(message, errorType, errorCode, requestId, statusCode) { }
-    }
-
-    public class InvalidPasswordException : AmazonCognitoIdentityProviderException
-    {
-        public InvalidPasswordException(string message, ErrorType errorType, string errorCode, string requestId, HttpStatusCode statusCode)
-            : base(message, errorType, errorCode, requestId, statusCode) { }
-    }
-
-    public class InvalidParameterException : AmazonCognitoIdentityProviderException
-    {
-        public InvalidParameterException(string message, ErrorType errorType, string errorCode, string requestId, HttpStatusCode statusCode)
-            : base(message, errorType, errorCode, requestId, statusCode) { }
-    }
-
-    public class ExpiredCodeException : AmazonCognitoIdentityProviderException
-    {
-        public ExpiredCodeException(string message, ErrorType errorType, string errorCode, string requestId, HttpStatusCode statusCode)
             : base(message, errorType, errorCode, requestId, statusCode) { }
     }
 }
