@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Forms (Xamarin.Forms.Core): Device (the platform is Android; main-thread work and timers go
-// through Cydarex.Stubs.UiThread; named font sizes are plain point sizes), Command / Command<T>, OnPlatform<T> / On
-// and OnIdiom<T>, and the Forms class whose Android Init the Android stand-in adds in its own part.
+// through Cydarex.Stubs.UiThread; named font sizes are plain point sizes), Command / Command<T>, OnPlatform<T> / On,
+// and the Forms class whose Android Init the Android stand-in adds in its own part.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,15 +15,9 @@ namespace Xamarin.Forms
         public const string iOS = "iOS";
         public const string Android = "Android";
         public const string UWP = "UWP";
-        public const string macOS = "macOS";
-        public const string GTK = "GTK";
-        public const string Tizen = "Tizen";
-        public const string WPF = "WPF";
 
         /// <summary>"Android" (settable for tests of platform branches).</summary>
         public static string RuntimePlatform { get; set; } = Android;
-
-        public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
 
         public static FlowDirection FlowDirection => FlowDirection.LeftToRight;
 
@@ -191,26 +185,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public class OnIdiom<T>
-    {
-        public T Phone { get; set; }
-        public T Tablet { get; set; }
-        public T Desktop { get; set; }
-        public T TV { get; set; }
-        public T Watch { get; set; }
-
-        public static implicit operator T(OnIdiom<T> onIdiom)
-        {
-            switch (Device.Idiom)
-            {
-                case TargetIdiom.Tablet: return onIdiom.Tablet;
-                case TargetIdiom.Desktop: return onIdiom.Desktop;
-                case TargetIdiom.TV: return onIdiom.TV;
-                case TargetIdiom.Watch: return onIdiom.Watch;
-                default: return onIdiom.Phone;
-            }
-        }
-    }
 
     /// <summary>Xamarin.Forms' start-up class; the Android stand-in adds Init(Activity, Bundle) in its own part.</summary>
     public static partial class Forms

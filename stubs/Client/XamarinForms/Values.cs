@@ -307,6 +307,5 @@ namespace Xamarin.Forms
     public enum SelectionMode { None, Single, Multiple }
     public enum ListViewSelectionMode { None, Single }
     public enum ListViewCachingStrategy { RetainElement, RecycleElement, RecycleElementAndDataTemplate }
-    public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
     public enum ItemsUpdatingScrollMode { KeepItemsInView, KeepScrollOffset, KeepLastItemInView }
 }

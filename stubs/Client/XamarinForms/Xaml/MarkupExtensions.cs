@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms (Xamarin.Forms.Xaml): the markup extensions the app's XAML uses — Binding,
-// StaticResource, DynamicResource, x:Static, x:Type, x:Reference, x:Null, TemplateBinding, OnPlatform, OnIdiom and
+// StaticResource, DynamicResource, x:Static, x:Type, x:Reference, x:Null, TemplateBinding, OnPlatform and
 // RelativeSource.
 using System;
 using System.Linq;
@@ -180,14 +180,6 @@ namespace Xamarin.Forms.Xaml
         public object Default { get; set; }
         public object Android { get; set; }
         public object iOS { get; set; }
-        public object UWP { get; set; }
-        public object macOS { get; set; }
-        public object GTK { get; set; }
-        public object Tizen { get; set; }
-        public object WPF { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
-
         public object ProvideValue(IServiceProvider serviceProvider)
         {
             object value;
@@ -195,41 +187,15 @@ namespace Xamarin.Forms.Xaml
             {
                 case Device.Android: value = Android ?? Default; break;
                 case Device.iOS: value = iOS ?? Default; break;
-                case Device.UWP: value = UWP ?? Default; break;
                 default: value = Default; break;
             }
             var (type, _) = MarkupServices.TargetType(serviceProvider);
-            if (Converter != null)
-                value = Converter.Convert(value, type ?? typeof(object), ConverterParameter, System.Globalization.CultureInfo.CurrentUICulture);
             if (value == null)
                 return type != null && type.IsValueType ? Activator.CreateInstance(type) : null;
             return MarkupServices.ConvertForTarget(value, serviceProvider);
         }
     }
 
-    public sealed class OnIdiomExtension : IMarkupExtension
-    {
-        public object Default { get; set; }
-        public object Phone { get; set; }
-        public object Tablet { get; set; }
-        public object Desktop { get; set; }
-        public object TV { get; set; }
-        public object Watch { get; set; }
-
-        public object ProvideValue(IServiceProvider serviceProvider)
-        {
-            object value;
-            switch (Device.Idiom)
-            {
-                case TargetIdiom.Tablet: value = Tablet ?? Default; break;
-                case TargetIdiom.Desktop: value = Desktop ?? Default; break;
-                case TargetIdiom.TV: value = TV ?? Default; break;
-                case TargetIdiom.Watch: value = Watch ?? Default; break;
-                default: value = Phone ?? Default; break;
-            }
-            return MarkupServices.ConvertForTarget(value, serviceProvider);
-        }
-    }
 
     [ContentProperty(nameof(Mode))]
     public sealed class RelativeSourceExtension : IMarkupExtension<RelativeBindingSource>
