@@ -13,20 +13,13 @@ namespace Xamarin.Forms
 {
     public interface INavigation
     {
-        IReadOnlyList<Page> ModalStack { get; }
         IReadOnlyList<Page> NavigationStack { get; }
-        void InsertPageBefore(Page page, Page before);
         Task<Page> PopAsync();
-        Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
         Task<Page> PopModalAsync(bool animated);
         Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
         Task PushAsync(Page page);
         Task PushAsync(Page page, bool animated);
-        Task PushModalAsync(Page page);
-        Task PushModalAsync(Page page, bool animated);
-        void RemovePage(Page page);
     }
 
     public class NavigationEventArgs : EventArgs
@@ -98,14 +91,11 @@ namespace Xamarin.Forms
 
         bool IResourcesProvider.IsResourcesCreated => resources != null;
 
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
-
         public override IReadOnlyList<Element> LogicalChildren => children;
 
         /// <summary>The modal pages, the top one last.</summary>
         public IReadOnlyList<Page> ModalStack => modalStack.ToList();
 
-        public event EventHandler<ModalEventArgs> ModalPushed;
         public event EventHandler<ModalEventArgs> ModalPopped;
         public event EventHandler<Page> PageAppearing;
         public event EventHandler<Page> PageDisappearing;
@@ -127,20 +117,6 @@ namespace Xamarin.Forms
         /// <summary>The page a person sees (the top modal page, else MainPage).</summary>
         internal Page VisibleRoot => modalStack.LastOrDefault() ?? mainPage;
 
-        internal Task PushModalAsync(Page page)
-        {
-            if (page == null)
-                throw new ArgumentNullException(nameof(page));
-            if (modalStack.Contains(page))
-                throw new InvalidOperationException("The page is already on the modal stack");
-            VisibleRoot?.SendDisappearing();
-            modalStack.Add(page);
-            children.Add(page);
-            page.SendAppearing();
-            ModalPushed?.Invoke(this, new ModalEventArgs(page));
-            return Task.CompletedTask;
-        }
-
         internal Task<Page> PopModalAsync()
         {
             if (modalStack.Count == 0)
@@ -160,8 +136,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
         public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
-        public static readonly BindableProperty BackgroundImageSourceProperty = BindableProperty.Create(nameof(BackgroundImageSource), typeof(ImageSource), typeof(Page), null);
 
         internal readonly ObservableCollection<Element> InternalChildren;
         bool hasAppeared;
@@ -174,8 +148,6 @@ namespace Xamarin.Forms
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
-        public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-        public ImageSource BackgroundImageSource { get => (ImageSource)GetValue(BackgroundImageSourceProperty); set => SetValue(BackgroundImageSourceProperty, value); }
 
         public override IReadOnlyList<Element> LogicalChildren => InternalChildren;
 
@@ -276,7 +248,6 @@ namespace Xamarin.Forms
 
         internal IReadOnlyList<Page> Stack => InternalChildren.Cast<Page>().ToList();
         public Page CurrentPage => (Page)InternalChildren.LastOrDefault();
-        public Page RootPage => (Page)InternalChildren.FirstOrDefault();
 
         public event EventHandler<NavigationEventArgs> Pushed;
         public event EventHandler<NavigationEventArgs> Popped;
@@ -348,28 +319,6 @@ namespace Xamarin.Forms
             return Task.CompletedTask;
         }
 
-        internal void InsertPageBefore(Page page, Page before)
-        {
-            int index = InternalChildren.IndexOf(before);
-            if (index < 0)
-                throw new ArgumentException("before must be a child of the NavigationPage", nameof(before));
-            if (InternalChildren.Contains(page))
-                throw new ArgumentException("Cannot insert page which is already in the navigation stack");
-            InternalChildren.Insert(index, page);
-        }
-
-        internal void RemovePage(Page page)
-        {
-            if (page == CurrentPage)
-            {
-                PopAsync(false);
-                return;
-            }
-            if (page == RootPage && InternalChildren.Count == 1)
-                throw new InvalidOperationException("Cannot remove root page when it is also the currently displayed page.");
-            InternalChildren.Remove(page);
-        }
-
         protected override bool OnBackButtonPressed()
         {
             if (CurrentPage?.SendBackButtonPressed() == true)
@@ -422,8 +371,6 @@ namespace Xamarin.Forms.Internals
             NavigationPage RequireNavigationPage() => NavigationPage ??
                 throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
 
-            public IReadOnlyList<Page> ModalStack => Application.Current?.ModalStack ?? new List<Page>();
-
             public IReadOnlyList<Page> NavigationStack
             {
                 get
@@ -438,18 +385,12 @@ namespace Xamarin.Forms.Internals
                 }
             }
 
-            public void InsertPageBefore(Page page, Page before) => RequireNavigationPage().InsertPageBefore(page, before);
             public Task<Page> PopAsync() => RequireNavigationPage().PopAsync();
-            public Task<Page> PopAsync(bool animated) => RequireNavigationPage().PopAsync(animated);
             public Task<Page> PopModalAsync() => App.PopModalAsync();
             public Task<Page> PopModalAsync(bool animated) => App.PopModalAsync();
             public Task PopToRootAsync() => RequireNavigationPage().PopToRootAsync();
-            public Task PopToRootAsync(bool animated) => RequireNavigationPage().PopToRootAsync(animated);
             public Task PushAsync(Page page) => RequireNavigationPage().PushAsync(page);
             public Task PushAsync(Page page, bool animated) => RequireNavigationPage().PushAsync(page, animated);
-            public Task PushModalAsync(Page page) => App.PushModalAsync(page);
-            public Task PushModalAsync(Page page, bool animated) => App.PushModalAsync(page);
-            public void RemovePage(Page page) => RequireNavigationPage().RemovePage(page);
         }
     }
 }

@@ -186,22 +186,6 @@ namespace Xamarin.Forms
 
         public void SetValue(BindableProperty property, object value) => SetLocal(property, value, clearBindings: true, fromBinding: null);
 
-        public void ClearValue(BindableProperty property)
-        {
-            var slot = Find(property);
-            if (slot == null || !slot.HasLocal)
-                return;
-            slot.HasLocal = false;
-            slot.Local = null;
-            Announce(property, slot, null);
-        }
-
-        public bool IsSet(BindableProperty property)
-        {
-            var s = Find(property);
-            return s != null && (s.HasLocal || s.HasStyle || s.Triggers?.Count > 0 || s.Binding != null);
-        }
-
         internal void SetLocal(BindableProperty property, object value, bool clearBindings, BindingExpression fromBinding, bool fromDynamicResource = false)
         {
             if (property == null)
@@ -321,14 +305,6 @@ namespace Xamarin.Forms
                 binding.Detach();
         }
 
-        protected void ApplyBindings()
-        {
-            foreach (var binding in Bindings)
-                binding.Apply();
-        }
-
-        protected void UnapplyBindings() => DetachBindings();
-
         internal object InheritedBindingContext => Find(BindingContextProperty) is Slot s && s.HasInherited ? s.Inherited : null;
 
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
@@ -364,13 +340,6 @@ namespace Xamarin.Forms
             var slot = SlotOf(property);
             RemoveBinding(property);
             slot.DynamicResourceKey = key;
-        }
-
-        internal void ClearDynamicResourceKey(BindableProperty property)
-        {
-            var slot = Find(property);
-            if (slot != null)
-                slot.DynamicResourceKey = null;
         }
 
         internal IEnumerable<(BindableProperty property, string key)> DynamicResources =>

@@ -11,19 +11,14 @@ namespace Xamarin.Forms
 {
     public abstract class TypeConverter
     {
-        public virtual bool CanConvertFrom(Type sourceType) => sourceType == typeof(string);
-
         public virtual object ConvertFromInvariantString(string value) =>
             throw new NotSupportedException(GetType().Name + " cannot convert from a string");
-
-        public virtual string ConvertToInvariantString(object value) => Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
     public sealed class TypeConverterAttribute : Attribute
     {
         public TypeConverterAttribute(Type type) { ConverterTypeName = type.AssemblyQualifiedName; ConverterType = type; }
-        public TypeConverterAttribute(string typeName) { ConverterTypeName = typeName; }
         public string ConverterTypeName { get; }
         internal Type ConverterType { get; }
     }

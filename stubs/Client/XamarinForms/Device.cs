@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Windows.Input;
 using Cydarex.Stubs;
 
@@ -21,51 +20,7 @@ namespace Xamarin.Forms
 
         public static FlowDirection FlowDirection => FlowDirection.LeftToRight;
 
-        public static bool IsInvokeRequired => UiThread.IsStarted && !UiThread.IsCurrent;
-
         public static void BeginInvokeOnMainThread(Action action) => UiThread.Post(action);
-
-        public static Task InvokeOnMainThreadAsync(Action action) => InvokeOnMainThreadAsync(() => { action(); return true; });
-
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func)
-        {
-            var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            UiThread.Post(() =>
-            {
-                try { done.SetResult(func()); }
-                catch (Exception ex) { done.SetException(ex); }
-            });
-            return done.Task;
-        }
-
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => UiThread.InvokeAsync(funcTask);
-
-        public static async Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask)
-        {
-            T result = default;
-            await UiThread.InvokeAsync(async () => result = await funcTask());
-            return result;
-        }
-
-        /// <summary>Calls back on the UI thread every interval while the callback returns true.</summary>
-        public static void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            Task.Run(async () =>
-            {
-                while (true)
-                {
-                    await Task.Delay(interval);
-                    var again = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-                    UiThread.Post(() =>
-                    {
-                        try { again.SetResult(callback()); }
-                        catch (Exception ex) { again.SetResult(false); StandInConsole.Print("Timer callback failed: " + ex); }
-                    });
-                    if (!await again.Task)
-                        return;
-                }
-            });
-        }
 
         /// <summary>Android's sizes for the named font sizes.</summary>
         public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes = false)
@@ -100,24 +55,11 @@ namespace Xamarin.Forms
 
         public Command(Action execute) : this(o => execute()) { if (execute == null) throw new ArgumentNullException(nameof(execute)); }
 
-        public Command(Action<object> execute, Func<object, bool> canExecute) : this(execute)
-        {
-            this.canExecute = canExecute ?? throw new ArgumentNullException(nameof(canExecute));
-        }
-
-        public Command(Action execute, Func<bool> canExecute) : this(o => execute(), o => canExecute())
-        {
-            if (execute == null) throw new ArgumentNullException(nameof(execute));
-            if (canExecute == null) throw new ArgumentNullException(nameof(canExecute));
-        }
-
         public event EventHandler CanExecuteChanged;
 
         public bool CanExecute(object parameter) => canExecute?.Invoke(parameter) ?? true;
 
         public void Execute(object parameter) => execute(parameter);
-
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public sealed class Command<T> : Command
@@ -125,13 +67,6 @@ namespace Xamarin.Forms
         public Command(Action<T> execute) : base(o => { if (IsValidParameter(o)) execute((T)o); })
         {
             if (execute == null) throw new ArgumentNullException(nameof(execute));
-        }
-
-        public Command(Action<T> execute, Func<T, bool> canExecute)
-            : base(o => { if (IsValidParameter(o)) execute((T)o); }, o => IsValidParameter(o) && canExecute((T)o))
-        {
-            if (execute == null) throw new ArgumentNullException(nameof(execute));
-            if (canExecute == null) throw new ArgumentNullException(nameof(canExecute));
         }
 
         static bool IsValidParameter(object o)

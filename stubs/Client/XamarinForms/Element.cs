@@ -104,8 +104,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public Element RealParent => parent;
-
         /// <summary>The elements this one contains, in order (layout children, content, templated root, item views ...).</summary>
         public virtual IReadOnlyList<Element> LogicalChildren => none;
 
@@ -226,8 +224,6 @@ namespace Xamarin.Forms
             ResolveDynamicResource(property, key);
         }
 
-        public void RemoveDynamicResource(BindableProperty property) => ClearDynamicResourceKey(property);
-
         void ResolveDynamicResource(BindableProperty property, string key)
         {
             if (TryFindResource(key, out var value))
@@ -254,8 +250,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public interface INavigationElement { }
-
     public class FocusEventArgs : EventArgs
     {
         public FocusEventArgs(VisualElement visualElement, bool isFocused) { VisualElement = visualElement; IsFocused = isFocused; }
@@ -271,13 +265,10 @@ namespace Xamarin.Forms
             coerceValue: (b, v) => { var e = (VisualElement)b; e.isEnabledExplicit = (bool)v; return e.isEnabledExplicit && e.IsEnabledCore; });
         public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1.0);
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1.0);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0.0);
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0.0);
         public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0.0);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1.0);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1.0);
-        public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1.0);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1.0);
         public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty FlowDirectionProperty = BindableProperty.Create(nameof(FlowDirection), typeof(FlowDirection), typeof(VisualElement), FlowDirection.MatchParent);
         public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
@@ -295,13 +286,10 @@ namespace Xamarin.Forms
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
         public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
-        public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
-        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
         public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public FlowDirection FlowDirection { get => (FlowDirection)GetValue(FlowDirectionProperty); set => SetValue(FlowDirectionProperty, value); }
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
@@ -312,7 +300,6 @@ namespace Xamarin.Forms
         public double Y { get; private set; }
         public double Width { get; private set; } = -1;
         public double Height { get; private set; } = -1;
-        public Rectangle Bounds => new Rectangle(X, Y, Width, Height);
 
         public event EventHandler SizeChanged;
         public event EventHandler<FocusEventArgs> Focused;
@@ -367,26 +354,6 @@ namespace Xamarin.Forms
         protected virtual SizeRequest OnMeasure(double widthConstraint, double heightConstraint) =>
             new SizeRequest(new Size(WidthRequest, HeightRequest));
 
-        protected virtual void InvalidateMeasure() { }
-
-        /// <summary>Gives the element a position and size (nothing lays out here; code or tests may call this). Xamarin.Forms
-        /// names it Layout(Rectangle); here it has another name so that code inside pages can still say Layout.PaddingProperty.</summary>
-        public void SetBounds(Rectangle bounds)
-        {
-            bool sizeChanged = bounds.Width != Width || bounds.Height != Height;
-            X = bounds.X;
-            Y = bounds.Y;
-            Width = bounds.Width;
-            Height = bounds.Height;
-            if (sizeChanged)
-            {
-                OnSizeAllocated(Width, Height);
-                SizeChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
-        protected virtual void OnSizeAllocated(double width, double height) { }
-
         internal override void OnResourceScopeChanged()
         {
             implicitStyle = FindImplicitStyle();
@@ -409,15 +376,6 @@ namespace Xamarin.Forms
             appliedStyle?.Unapply(this);
             appliedStyle = effective;
             effective?.Apply(this);
-        }
-
-        /// <summary>Whether the element and every ancestor are visible.</summary>
-        internal bool IsVisibleInTree()
-        {
-            for (Element e = this; e != null; e = e.Parent)
-                if (e is VisualElement v && !v.IsVisible)
-                    return false;
-            return true;
         }
     }
 
@@ -502,26 +460,11 @@ namespace Xamarin.Forms
         }
     }
 
-    public class RoutingEffect : Effect
-    {
-        protected RoutingEffect(string effectId) { ResolveId = effectId; }
-        protected override void OnAttached() { }
-        protected override void OnDetached() { }
-    }
-
     [AttributeUsage(AttributeTargets.Assembly)]
     public sealed class ResolutionGroupNameAttribute : Attribute
     {
         public ResolutionGroupNameAttribute(string name) { ShortName = name; }
         public string ShortName { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportEffectAttribute : Attribute
-    {
-        public ExportEffectAttribute(Type effectType, string uniqueName) { EffectType = effectType; UniqueName = uniqueName; }
-        public Type EffectType { get; }
-        public string UniqueName { get; }
     }
 
     public static class NameScopeExtensions
@@ -540,7 +483,6 @@ namespace Xamarin.Forms.Internals
     {
         object FindByName(string name);
         void RegisterName(string name, object scopedElement);
-        void UnregisterName(string name);
     }
 
     public class NameScope : INameScope
@@ -557,8 +499,6 @@ namespace Xamarin.Forms.Internals
                 throw new ArgumentException($"An element with the name \"{name}\" already exists in this NameScope");
             names[name] = scopedElement;
         }
-
-        public void UnregisterName(string name) => names.Remove(name);
 
         public static INameScope GetNameScope(BindableObject bindable) => (INameScope)bindable.GetValue(NameScopeProperty);
 

@@ -82,12 +82,6 @@ namespace Xamarin.Forms
         /// <summary>The last ScrollTo request (nothing scrolls here).</summary>
         public ScrollToRequestEventArgs LastScrollTo { get; private set; }
 
-        public void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) =>
-            RequestScroll(ItemsSource?.Cast<object>().ElementAtOrDefault(index), index, position, animate);
-
-        public void ScrollTo(object item, object group = null, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) =>
-            RequestScroll(item, ItemsSource?.Cast<object>().ToList().IndexOf(item) ?? -1, position, animate);
-
         protected void RequestScroll(object item, int index, ScrollToPosition position, bool animate)
         {
             LastScrollTo = new ScrollToRequestEventArgs(item, index, position, animate);
@@ -242,9 +236,7 @@ namespace Xamarin.Forms
     public class ListView : ItemsView
     {
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
-        public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
         public static readonly BindableProperty SeparatorVisibilityProperty = BindableProperty.Create(nameof(SeparatorVisibility), typeof(SeparatorVisibility), typeof(ListView), SeparatorVisibility.Default);
-        public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create(nameof(SeparatorColor), typeof(Color), typeof(ListView), Color.Default);
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
             propertyChanged: (b, o, n) => ((ListView)b).SelectedItemChanged(n));
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(ListViewSelectionMode), typeof(ListView), ListViewSelectionMode.Single);
@@ -254,13 +246,8 @@ namespace Xamarin.Forms
 
         public ListView() { }
 
-        public ListView(ListViewCachingStrategy strategy) { CachingStrategy = strategy; }
-
-        public ListViewCachingStrategy CachingStrategy { get; }
         public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
-        public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
         public SeparatorVisibility SeparatorVisibility { get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty); set => SetValue(SeparatorVisibilityProperty, value); }
-        public Color SeparatorColor { get => (Color)GetValue(SeparatorColorProperty); set => SetValue(SeparatorColorProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public ListViewSelectionMode SelectionMode { get => (ListViewSelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public bool IsPullToRefreshEnabled { get => (bool)GetValue(IsPullToRefreshEnabledProperty); set => SetValue(IsPullToRefreshEnabledProperty, value); }
@@ -273,11 +260,6 @@ namespace Xamarin.Forms
 
         public void ScrollTo(object item, ScrollToPosition position, bool animated) =>
             RequestScroll(item, ItemsSource?.Cast<object>().ToList().IndexOf(item) ?? -1, position, animated);
-
-        public void ScrollTo(object item, object group, ScrollToPosition position, bool animated) => ScrollTo(item, position, animated);
-
-        public void BeginRefresh() => IsRefreshing = true;
-        public void EndRefresh() => IsRefreshing = false;
 
         /// <summary>A person's pull-to-refresh.</summary>
         public void SendRefreshing()

@@ -47,7 +47,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
         public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
-        public static readonly BindableProperty CascadeInputTransparentProperty = BindableProperty.Create(nameof(CascadeInputTransparent), typeof(bool), typeof(Layout), true);
 
         internal readonly ObservableCollection<Element> InternalChildren;
 
@@ -58,27 +57,10 @@ namespace Xamarin.Forms
 
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-        public bool CascadeInputTransparent { get => (bool)GetValue(CascadeInputTransparentProperty); set => SetValue(CascadeInputTransparentProperty, value); }
 
         public IReadOnlyList<Element> Children => InternalChildren;
 
         public override IReadOnlyList<Element> LogicalChildren => InternalChildren;
-
-        public event EventHandler LayoutChanged;
-
-        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
-
-        public void LowerChild(View view) { if (InternalChildren.Remove(view)) InternalChildren.Insert(0, view); }
-
-        public void RaiseChild(View view) { if (InternalChildren.Remove(view)) InternalChildren.Add(view); }
-
-        protected virtual void LayoutChildren(double x, double y, double width, double height) { }
-
-        protected void UpdateChildrenLayout() { }
-
-        protected virtual void InvalidateLayout() { }
-
-        protected virtual void OnChildMeasureInvalidated() { }
 
         /// <summary>Replaces the single child of a content host.</summary>
         internal void SetSingleChild(Element child)
@@ -335,14 +317,6 @@ namespace Xamarin.Forms
         public ScrollToPosition LastScrollPosition { get; private set; }
 
         public event EventHandler<ScrolledEventArgs> Scrolled;
-
-        public Task ScrollToAsync(double x, double y, bool animated)
-        {
-            SetValue(ScrollXProperty, x);
-            SetValue(ScrollYProperty, y);
-            Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
-            return Task.CompletedTask;
-        }
 
         public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated)
         {

@@ -22,7 +22,6 @@ namespace Xamarin.Forms
     {
         public BindableProperty Property { get; set; }
         public object Value { get; set; }
-        public string TargetName { get; set; }
     }
 
     [ContentProperty(nameof(Setters))]
@@ -41,7 +40,6 @@ namespace Xamarin.Forms
         public Style BasedOn { get; set; }
         public string BaseResourceKey { get; set; }
         public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
         public string Class { get; set; }
 
         IEnumerable<Setter> AllSetters(BindableObject target)
@@ -89,7 +87,6 @@ namespace Xamarin.Forms
         internal TriggerBase(Type targetType) { TargetType = targetType; }
 
         public Type TargetType { get; }
-        public bool IsSealed { get; internal set; }
 
         internal abstract void AttachTo(BindableObject target);
         internal abstract void DetachFrom(BindableObject target);
@@ -209,23 +206,6 @@ namespace Xamarin.Forms
 
         public static void SetVisualStateGroups(VisualElement visualElement, VisualStateGroupList value) =>
             visualElement.SetValue(VisualStateGroupsProperty, value);
-
-        /// <summary>Records the state as the current one of its group (states are not animated here).</summary>
-        public static bool GoToState(VisualElement visualElement, string name)
-        {
-            foreach (var group in GetVisualStateGroups(visualElement))
-            {
-                var state = group.States.FirstOrDefault(s => s.Name == name);
-                if (state != null)
-                {
-                    group.CurrentState = state;
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public static bool HasVisualStateGroups(VisualElement element) => GetVisualStateGroups(element).Count > 0;
     }
 
     public class VisualStateGroupList : Collection<VisualStateGroup> { }
@@ -237,7 +217,6 @@ namespace Xamarin.Forms
         public string Name { get; set; }
         public Type TargetType { get; set; }
         public IList<VisualState> States { get; } = new List<VisualState>();
-        public VisualState CurrentState { get; internal set; }
     }
 
     [ContentProperty(nameof(Setters))]

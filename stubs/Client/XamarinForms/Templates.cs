@@ -21,12 +21,6 @@ namespace Xamarin.Forms
 
         internal ElementTemplate() { }
 
-        internal ElementTemplate(Type type) : this(() => Activator.CreateInstance(type))
-        {
-            if (type == null)
-                throw new ArgumentNullException(nameof(type));
-        }
-
         internal ElementTemplate(Func<object> loadTemplate)
         {
             this.loadTemplate = loadTemplate ?? throw new ArgumentNullException(nameof(loadTemplate));
@@ -53,7 +47,6 @@ namespace Xamarin.Forms
     public class DataTemplate : ElementTemplate
     {
         public DataTemplate() { }
-        public DataTemplate(Type type) : base(type) { }
         public DataTemplate(Func<object> loadTemplate) : base(loadTemplate) { }
 
         public IDictionary<BindableProperty, BindingBase> Bindings { get; } = new Dictionary<BindableProperty, BindingBase>();
@@ -102,7 +95,6 @@ namespace Xamarin.Forms
     public class ControlTemplate : ElementTemplate
     {
         public ControlTemplate() { }
-        public ControlTemplate(Type type) : base(type) { }
         public ControlTemplate(Func<object> createTemplate) : base(createTemplate) { }
     }
 }

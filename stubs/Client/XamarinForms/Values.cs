@@ -16,10 +16,6 @@ namespace Xamarin.Forms
             isDefault = false;
         }
 
-        public Color(double r, double g, double b) : this(r, g, b, 1) { }
-
-        public Color(double value) : this(value, value, value, 1) { }
-
         Color(bool isDefault) { R = G = B = A = -1; this.isDefault = isDefault; }
 
         static double Clamp(double v) => v < 0 ? 0 : v > 1 ? 1 : v;
@@ -29,15 +25,10 @@ namespace Xamarin.Forms
         public double B { get; }
         public double A { get; }
 
-        public bool IsDefault => isDefault;
-
         public static Color Default => new Color(true);
 
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
-        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
-        public static Color FromUint(uint argb) => FromRgba((int)(argb >> 16 & 0xff), (int)(argb >> 8 & 0xff), (int)(argb & 0xff), (int)(argb >> 24));
 
         /// <summary>"#RGB", "#ARGB", "#RRGGBB" or "#AARRGGBB" (the '#' is optional).</summary>
         public static Color FromHex(string hex)
@@ -55,9 +46,6 @@ namespace Xamarin.Forms
                 default: throw new FormatException("Not a colour: #" + hex);
             }
         }
-
-        public Color WithAlpha(double alpha) => new Color(R, G, B, alpha);
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
 
         public string ToHex()
         {
@@ -89,13 +77,10 @@ namespace Xamarin.Forms
         public static readonly Color White = FromRgb(255, 255, 255);
         public static readonly Color Red = FromRgb(255, 0, 0);
         public static readonly Color Green = FromRgb(0, 128, 0);
-        public static readonly Color Blue = FromRgb(0, 0, 255);
-        public static readonly Color Gray = FromRgb(128, 128, 128);
         public static readonly Color LightGray = FromRgb(211, 211, 211);
         public static readonly Color DarkGray = FromRgb(169, 169, 169);
         public static readonly Color SteelBlue = FromRgb(70, 130, 180);
         public static readonly Color Orange = FromRgb(255, 165, 0);
-        public static readonly Color Yellow = FromRgb(255, 255, 0);
     }
 
     [TypeConverter(typeof(ThicknessTypeConverter))]
@@ -109,9 +94,6 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
-        public bool IsDefault => Left == 0 && Top == 0 && Right == 0 && Bottom == 0;
 
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
         public static implicit operator Thickness(Size size) => new Thickness(size.Width, size.Height);
@@ -119,8 +101,6 @@ namespace Xamarin.Forms
         public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
         public override bool Equals(object obj) => obj is Thickness t && Equals(t);
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
-        public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
-        public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
         public override string ToString() => FormattableString.Invariant($"{Left},{Top},{Right},{Bottom}");
     }
 
@@ -143,8 +123,6 @@ namespace Xamarin.Forms
         public bool Equals(CornerRadius o) => TopLeft == o.TopLeft && TopRight == o.TopRight && BottomLeft == o.BottomLeft && BottomRight == o.BottomRight;
         public override bool Equals(object obj) => obj is CornerRadius c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(TopLeft, TopRight, BottomLeft, BottomRight);
-        public static bool operator ==(CornerRadius a, CornerRadius b) => a.Equals(b);
-        public static bool operator !=(CornerRadius a, CornerRadius b) => !a.Equals(b);
     }
 
     public enum GridUnitType { Absolute, Star, Auto }
@@ -166,7 +144,6 @@ namespace Xamarin.Forms
 
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
         public bool IsAuto => GridUnitType == GridUnitType.Auto;
         public bool IsStar => GridUnitType == GridUnitType.Star;
 
@@ -207,21 +184,17 @@ namespace Xamarin.Forms
     public struct Rectangle : IEquatable<Rectangle>
     {
         public Rectangle(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
-        public Rectangle(Point loc, Size sz) : this(loc.X, loc.Y, sz.Width, sz.Height) { }
 
         public double X { get; set; }
         public double Y { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public static Rectangle Zero => new Rectangle();
         public Point Location => new Point(X, Y);
         public Size Size => new Size(Width, Height);
 
         public bool Equals(Rectangle o) => X == o.X && Y == o.Y && Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Rectangle r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(X, Y, Width, Height);
-        public static bool operator ==(Rectangle a, Rectangle b) => a.Equals(b);
-        public static bool operator !=(Rectangle a, Rectangle b) => !a.Equals(b);
         public override string ToString() => FormattableString.Invariant($"{{X={X} Y={Y} Width={Width} Height={Height}}}");
     }
 
@@ -230,13 +203,9 @@ namespace Xamarin.Forms
         public Size(double width, double height) { Width = width; Height = height; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public static readonly Size Zero = default;
-        public bool IsZero => Width == 0 && Height == 0;
         public bool Equals(Size o) => Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Size s && Equals(s);
         public override int GetHashCode() => HashCode.Combine(Width, Height);
-        public static bool operator ==(Size a, Size b) => a.Equals(b);
-        public static bool operator !=(Size a, Size b) => !a.Equals(b);
         public override string ToString() => FormattableString.Invariant($"{{Width={Width} Height={Height}}}");
     }
 
@@ -253,14 +222,13 @@ namespace Xamarin.Forms
         public Point(double x, double y) { X = x; Y = y; }
         public double X { get; set; }
         public double Y { get; set; }
-        public static Point Zero => new Point();
         public bool Equals(Point o) => X == o.X && Y == o.Y;
         public override bool Equals(object obj) => obj is Point p && Equals(p);
         public override int GetHashCode() => HashCode.Combine(X, Y);
     }
 
     [Flags]
-    public enum KeyboardFlags { None = 0, CapitalizeSentence = 1, Spellcheck = 2, Suggestions = 4, CapitalizeWord = 8, CapitalizeCharacter = 16, CapitalizeNone = 32, All = -1 }
+    public enum KeyboardFlags { None = 0, CapitalizeSentence = 1, Spellcheck = 2, Suggestions = 4, All = -1 }
 
     [TypeConverter(typeof(KeyboardTypeConverter))]
     public class Keyboard
@@ -286,26 +254,24 @@ namespace Xamarin.Forms
 
     public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
     public enum TextAlignment { Start, Center, End }
-    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
-    [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
+    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation }
+    [Flags] public enum FontAttributes { None = 0, Bold = 1 }
     public enum NamedSize { Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption }
-    [Flags] public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
-    public enum TextTransform { None, Default, Lowercase, Uppercase }
-    public enum TextType { Text, Html }
+    [Flags] public enum TextDecorations { None = 0, Underline = 1 }
+    public enum TextTransform { None, Default }
+    public enum TextType { Text }
     public enum StackOrientation { Vertical, Horizontal }
-    public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
+    public enum ScrollOrientation { Vertical, Horizontal }
     public enum ScrollBarVisibility { Default, Always, Never }
     public enum ScrollToPosition { MakeVisible, Start, Center, End }
     public enum ScrollToMode { Element, Position }
     public enum Aspect { AspectFit, AspectFill, Fill }
-    [Flags] public enum AbsoluteLayoutFlags { None = 0, XProportional = 1, YProportional = 2, WidthProportional = 4, HeightProportional = 8, PositionProportional = 3, SizeProportional = 12, All = -1 }
+    [Flags] public enum AbsoluteLayoutFlags { None = 0, PositionProportional = 3, All = -1 }
     public enum ReturnType { Default, Done, Go, Next, Search, Send }
     public enum EditorAutoSizeOption { Disabled, TextChanges }
-    public enum ClearButtonVisibility { Never, WhileEditing }
+    public enum ClearButtonVisibility { Never }
     public enum SeparatorVisibility { Default, None }
-    public enum FlowDirection { MatchParent, LeftToRight, RightToLeft }
+    public enum FlowDirection { MatchParent, LeftToRight }
     public enum SelectionMode { None, Single, Multiple }
     public enum ListViewSelectionMode { None, Single }
-    public enum ListViewCachingStrategy { RetainElement, RecycleElement, RecycleElementAndDataTemplate }
-    public enum ItemsUpdatingScrollMode { KeepItemsInView, KeepScrollOffset, KeepLastItemInView }
 }

@@ -8,7 +8,7 @@ using System.Xml;
 namespace Xamarin.Forms.Xaml
 {
     [Flags]
-    public enum XamlCompilationOptions { Skip = 1 << 0, Compile = 1 << 1 }
+    public enum XamlCompilationOptions { Compile = 1 << 1 }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
     public sealed class XamlCompilationAttribute : Attribute
@@ -20,7 +20,6 @@ namespace Xamarin.Forms.Xaml
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class XamlFilePathAttribute : Attribute
     {
-        public XamlFilePathAttribute(string filePath = "") { FilePath = filePath; }
         public string FilePath { get; }
     }
 
@@ -59,13 +58,6 @@ namespace Xamarin.Forms.Xaml
             XamlLoader.Load(view, callingType);
             return view;
         }
-
-        /// <summary>Builds the object tree of the given XAML text onto view.</summary>
-        public static TXaml LoadFromXaml<TXaml>(this TXaml view, string xaml)
-        {
-            XamlLoader.Load(view, xaml, view.GetType().Assembly, "xaml");
-            return view;
-        }
     }
 
     public interface IMarkupExtension
@@ -75,7 +67,6 @@ namespace Xamarin.Forms.Xaml
 
     public interface IMarkupExtension<out T> : IMarkupExtension
     {
-        new T ProvideValue(IServiceProvider serviceProvider);
     }
 
     public interface IValueProvider
@@ -85,19 +76,16 @@ namespace Xamarin.Forms.Xaml
 
     public interface IProvideValueTarget
     {
-        object TargetObject { get; }
         object TargetProperty { get; }
     }
 
     public interface IRootObjectProvider
     {
-        object RootObject { get; }
     }
 
     public interface IXamlTypeResolver
     {
         Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null);
-        bool TryResolve(string qualifiedTypeName, out Type type);
     }
 
     public interface IReferenceProvider
@@ -109,9 +97,6 @@ namespace Xamarin.Forms.Xaml
     {
         IXmlLineInfo XmlLineInfo { get; }
     }
-
-    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class AcceptEmptyServiceProviderAttribute : Attribute { }
 }
 
 namespace Xamarin.Forms
@@ -120,12 +105,6 @@ namespace Xamarin.Forms
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public sealed class XmlnsDefinitionAttribute : Attribute
     {
-        public XmlnsDefinitionAttribute(string xmlNamespace, string clrNamespace)
-        {
-            XmlNamespace = xmlNamespace;
-            ClrNamespace = clrNamespace;
-        }
-
         public string XmlNamespace { get; }
         public string ClrNamespace { get; }
         public string AssemblyName { get; set; }
@@ -139,14 +118,5 @@ namespace Xamarin.Forms.Internals
     {
         public DynamicResource(string key) { Key = key; }
         public string Key { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed class PreserveAttribute : Attribute
-    {
-        public PreserveAttribute() { }
-        public PreserveAttribute(bool allMembers, bool conditional) { AllMembers = allMembers; Conditional = conditional; }
-        public bool AllMembers;
-        public bool Conditional;
     }
 }
