@@ -15,11 +15,8 @@ namespace Xamarin.Forms
     {
         IReadOnlyList<Page> NavigationStack { get; }
         Task<Page> PopAsync();
-        Task<Page> PopModalAsync();
-        Task<Page> PopModalAsync(bool animated);
         Task PopToRootAsync();
         Task PushAsync(Page page);
-        Task PushAsync(Page page, bool animated);
     }
 
     public class NavigationEventArgs : EventArgs
@@ -386,11 +383,8 @@ namespace Xamarin.Forms.Internals
             }
 
             public Task<Page> PopAsync() => RequireNavigationPage().PopAsync();
-            public Task<Page> PopModalAsync() => App.PopModalAsync();
-            public Task<Page> PopModalAsync(bool animated) => App.PopModalAsync();
             public Task PopToRootAsync() => RequireNavigationPage().PopToRootAsync();
             public Task PushAsync(Page page) => RequireNavigationPage().PushAsync(page);
-            public Task PushAsync(Page page, bool animated) => RequireNavigationPage().PushAsync(page, animated);
         }
     }
 }

@@ -263,13 +263,10 @@ namespace Xamarin.Forms
         public static readonly BindableProperty GlyphProperty = BindableProperty.Create(nameof(Glyph), typeof(string), typeof(FontImageSource), null);
         public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create(nameof(FontFamily), typeof(string), typeof(FontImageSource), null);
         public static readonly BindableProperty ColorProperty = BindableProperty.Create(nameof(Color), typeof(Color), typeof(FontImageSource), Color.Default);
-        public static readonly BindableProperty SizeProperty = BindableProperty.Create(nameof(Size), typeof(double), typeof(FontImageSource), 30.0);
 
         public string Glyph { get => (string)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
-        [TypeConverter(typeof(FontSizeConverter))]
-        public double Size { get => (double)GetValue(SizeProperty); set => SetValue(SizeProperty, value); }
         public override bool IsEmpty => string.IsNullOrEmpty(Glyph);
         public override string Describe() => "glyph " + string.Join(" ", (Glyph ?? "").Select(c => ((int)c).ToString("x4")));
     }

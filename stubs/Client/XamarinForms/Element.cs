@@ -297,7 +297,6 @@ namespace Xamarin.Forms
 
         // Nothing is laid out: the size is -1 until code calls Layout.
         public double X { get; private set; }
-        public double Y { get; private set; }
         public double Width { get; private set; } = -1;
         public double Height { get; private set; } = -1;
 
@@ -348,8 +347,6 @@ namespace Xamarin.Forms
             SetValue(IsFocusedProperty, false);
             Unfocused?.Invoke(this, new FocusEventArgs(this, false));
         }
-
-        public SizeRequest Measure(double widthConstraint, double heightConstraint) => OnMeasure(widthConstraint, heightConstraint);
 
         protected virtual SizeRequest OnMeasure(double widthConstraint, double heightConstraint) =>
             new SizeRequest(new Size(WidthRequest, HeightRequest));
@@ -430,7 +427,6 @@ namespace Xamarin.Forms
 
     public abstract class Effect
     {
-        public string ResolveId { get; internal set; }
         public Element Element { get; private set; }
         public bool IsAttached { get; private set; }
 
@@ -450,14 +446,6 @@ namespace Xamarin.Forms
 
         protected abstract void OnAttached();
         protected abstract void OnDetached();
-
-        public static Effect Resolve(string name) => new NullEffect { ResolveId = name };
-
-        sealed class NullEffect : Effect
-        {
-            protected override void OnAttached() { }
-            protected override void OnDetached() { }
-        }
     }
 
     [AttributeUsage(AttributeTargets.Assembly)]

@@ -190,7 +190,6 @@ namespace Xamarin.Forms
         public double Width { get; set; }
         public double Height { get; set; }
         public Point Location => new Point(X, Y);
-        public Size Size => new Size(Width, Height);
 
         public bool Equals(Rectangle o) => X == o.X && Y == o.Y && Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Rectangle r && Equals(r);
@@ -264,8 +263,7 @@ namespace Xamarin.Forms
     public enum ScrollOrientation { Vertical, Horizontal }
     public enum ScrollBarVisibility { Default, Always, Never }
     public enum ScrollToPosition { MakeVisible, Start, Center, End }
-    public enum ScrollToMode { Element, Position }
-    public enum Aspect { AspectFit, AspectFill, Fill }
+    public enum Aspect { AspectFit, AspectFill }
     [Flags] public enum AbsoluteLayoutFlags { None = 0, PositionProportional = 3, All = -1 }
     public enum ReturnType { Default, Done, Go, Next, Search, Send }
     public enum EditorAutoSizeOption { Disabled, TextChanges }

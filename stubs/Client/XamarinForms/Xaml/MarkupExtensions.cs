@@ -169,11 +169,6 @@ namespace Xamarin.Forms.Xaml
         }
     }
 
-    public sealed class NullExtension : IMarkupExtension
-    {
-        public object ProvideValue(IServiceProvider serviceProvider) => null;
-    }
-
     /// <summary>{OnPlatform Android=..., iOS=..., Default=...}: the Android value (else Default) for the target's type.</summary>
     public sealed class OnPlatformExtension : IMarkupExtension
     {
