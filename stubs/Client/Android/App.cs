@@ -13,9 +13,9 @@ using Cydarex.Stubs;
 
 namespace Android.App
 {
-    public enum NotificationImportance { Unspecified = -1000, None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
+    public enum NotificationImportance { None = 0, Default = 3, High = 4 }
 
-    public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
+    public enum Result { Ok = -1 }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
@@ -59,9 +59,6 @@ namespace Android.App
         public bool IsFinishing { get; private set; }
 
         public bool IsDestroyed => State == ActivityState.Destroyed;
-
-        /// <summary>Every permission asked for with RequestPermissions, in order.</summary>
-        public IReadOnlyList<string> RequestedPermissions => requestedPermissions;
 
         /// <summary>Setting it turns the screen: Xamarin.Essentials' DeviceDisplay then reports the sides swapped.</summary>
         public ScreenOrientation RequestedOrientation
@@ -134,8 +131,6 @@ namespace Android.App
         public void PerformPause() => Move(ActivityState.Paused, OnPause, ActivityState.Resumed);
         public void PerformStop() => Move(ActivityState.Stopped, OnStop, ActivityState.Paused, ActivityState.Started);
         public void PerformDestroy() => Move(ActivityState.Destroyed, OnDestroy, ActivityState.Stopped, ActivityState.Created);
-        public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
-        public void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
         void Move(ActivityState to, Action callback, params ActivityState[] from)
         {
@@ -179,7 +174,6 @@ namespace Android.Content
         public const string ActionView = "android.intent.action.VIEW";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 
         readonly Dictionary<string, string> extras = new Dictionary<string, string>();
 
@@ -195,15 +189,7 @@ namespace Android.Content
 
         public string DataString => Data?.ToString();
 
-        public Intent PutExtra(string name, string value)
-        {
-            extras[name] = value;
-            return this;
-        }
-
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var value) ? value : null;
-
-        public bool HasExtra(string name) => extras.ContainsKey(name);
     }
 }
 

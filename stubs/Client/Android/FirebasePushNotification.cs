@@ -27,8 +27,6 @@ namespace Plugin.FirebasePushNotification
 
     public class FirebasePushNotificationDataEventArgs : EventArgs
     {
-        public FirebasePushNotificationDataEventArgs(IDictionary<string, object> data) { Data = data; }
-
         public IDictionary<string, object> Data { get; }
     }
 
@@ -80,17 +78,6 @@ namespace Plugin.FirebasePushNotification
         /// <summary>An activity started from a tapped push notification carries its data; the host starts the activity
         /// from the launcher or from a link only, so there is nothing to open.</summary>
         public static void ProcessIntent(Activity activity, Intent intent, bool enableDelayedResponse = true) { }
-
-        /// <summary>A push message arrives from FCM (host/tests).</summary>
-        public static void DeliverMessage(IDictionary<string, object> data)
-        {
-            var manager = Instance;
-            data.TryGetValue("title", out var title);
-            data.TryGetValue("body", out var body);
-            if (title != null || body != null)
-                StandInConsole.Print($"Push notification: {title}: {body}");
-            manager.OnNotificationReceived?.Invoke(manager, new FirebasePushNotificationDataEventArgs(data));
-        }
 
         public event FirebasePushNotificationTokenEventHandler OnTokenRefresh
         {

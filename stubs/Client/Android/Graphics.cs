@@ -18,8 +18,6 @@ namespace Android.Graphics
 
         public int Height => Pixels.Height;
 
-        public bool IsRecycled => pixels == null;
-
         /// <summary>The source scaled to the size (the source itself when the size is the same, as on Android).</summary>
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
         {

@@ -23,7 +23,7 @@ namespace Android.OS
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute { }
@@ -84,7 +84,7 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
-    public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+    public enum HideSoftInputFlags { None = 0 }
 
     public class InputMethodManager
     {

@@ -63,10 +63,8 @@ namespace Amazon.CognitoIdentityProvider.Model
     public class AuthenticationResultType
     {
         public string AccessToken { get; set; }
-        public int ExpiresIn { get; set; }
         public string IdToken { get; set; }
         public string RefreshToken { get; set; }
-        public string TokenType { get; set; }
     }
 
     public class InitiateAuthRequest

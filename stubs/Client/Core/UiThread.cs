@@ -20,9 +20,6 @@ namespace Cydarex.Stubs
 
         public static bool IsCurrent => thread != null && Thread.CurrentThread == thread;
 
-        /// <summary>Nothing is queued and nothing is running on the UI thread.</summary>
-        public static bool IsIdle => queue.Count == 0 && Volatile.Read(ref busy) == 0;
-
         public static void Start()
         {
             lock (queue)

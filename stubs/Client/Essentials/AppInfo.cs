@@ -13,8 +13,6 @@ namespace Xamarin.Essentials
 
         public static string Name => EntryName.Name;
 
-        public static string PackageName => EntryName.Name;
-
         public static string VersionString => $"{Version.Major}.{Version.Minor}.{Math.Max(Version.Build, 0)}";
 
         public static string BuildString => Math.Max(Version.Revision, 0).ToString();

@@ -12,16 +12,12 @@ namespace Xamarin.Essentials
         Unknown = 0,
         None = 1,
         Local = 2,
-        ConstrainedInternet = 3,
         Internet = 4
     }
 
     public enum ConnectionProfile
     {
         Unknown = 0,
-        Bluetooth = 1,
-        Cellular = 2,
-        Ethernet = 3,
         WiFi = 4
     }
 

@@ -8,16 +8,9 @@ namespace Xamarin.Essentials
         public FeatureNotSupportedException()
         {
         }
-
-        public FeatureNotSupportedException(string message) : base(message)
-        {
-        }
     }
 
     public class PermissionException : UnauthorizedAccessException
     {
-        public PermissionException(string message) : base(message)
-        {
-        }
     }
 }

@@ -10,16 +10,13 @@ namespace Xamarin.Essentials
 {
     public enum BrowserLaunchMode
     {
-        SystemPreferred = 0,
-        External = 1
+        SystemPreferred = 0
     }
 
     [Flags]
     public enum BrowserLaunchFlags
     {
         None = 0,
-        LaunchAdjacent = 1,
-        PresentAsPageSheet = 2,
         PresentAsFormSheet = 4
     }
 

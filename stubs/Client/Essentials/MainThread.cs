@@ -8,10 +8,6 @@ namespace Xamarin.Essentials
 {
     public static class MainThread
     {
-        public static bool IsMainThread => !UiThread.IsStarted || UiThread.IsCurrent;
-
-        public static void BeginInvokeOnMainThread(Action action) => UiThread.Post(action);
-
         public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => UiThread.InvokeAsync(funcTask);
     }
 }

@@ -2,7 +2,6 @@
 // and GraphQL.Client.Serializer.Newtonsoft (NewtonsoftJsonSerializer). Requests are written with camel-cased names;
 // answers are read with dates left as strings, so that a Data object (a JObject when T is object) serializes back to
 // the JSON the server sent.
-using System;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -14,9 +13,6 @@ namespace GraphQL.Client.Abstractions
 {
     public interface IGraphQLClient
     {
-        Task<GraphQLResponse<TResponse>> SendQueryAsync<TResponse>(GraphQLRequest request, CancellationToken cancellationToken = default);
-        Task<GraphQLResponse<TResponse>> SendMutationAsync<TResponse>(GraphQLRequest request, CancellationToken cancellationToken = default);
-        IObservable<GraphQLResponse<TResponse>> CreateSubscriptionStream<TResponse>(GraphQLRequest request, Action<Exception> exceptionHandler);
     }
 
     public interface IGraphQLJsonSerializer

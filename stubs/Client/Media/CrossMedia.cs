@@ -12,8 +12,6 @@ namespace Plugin.Media.Abstractions
     public enum PhotoSize
     {
         Small = 0,
-        Medium = 1,
-        Large = 2,
         Full = 3,
         Custom = 4,
         MaxWidthHeight = 5

@@ -16,7 +16,6 @@ namespace Ninject
 {
     public interface INinjectSettings
     {
-        bool LoadExtensions { get; }
     }
 
     public class NinjectSettings : INinjectSettings
@@ -53,10 +52,6 @@ namespace Ninject
         [ThreadStatic] static List<(Type Service, string Label)> activationPath;
 
         readonly List<KernelBinding> bindings = new List<KernelBinding>();
-
-        public StandardKernel(params INinjectModule[] modules) : this(new NinjectSettings(), modules)
-        {
-        }
 
         public StandardKernel(INinjectSettings settings, params INinjectModule[] modules)
         {
@@ -210,6 +205,5 @@ namespace Ninject.Activation
 {
     public interface IContext
     {
-        IKernel Kernel { get; }
     }
 }

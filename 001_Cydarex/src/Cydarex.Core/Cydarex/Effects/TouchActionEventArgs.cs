@@ -1,5 +1,4 @@
 using System;
-using Cydarex.Enums;
 
 namespace Cydarex.Effects
 {
@@ -8,17 +7,5 @@ namespace Cydarex.Effects
     /// </summary>
     public class TouchActionEventArgs : EventArgs
     {
-        public TouchActionEventArgs(long id, TouchActionType type, bool isInContact)
-        {
-            Id = id;
-            Type = type;
-            IsInContact = isInContact;
-        }
-
-        public long Id { get; }
-
-        public TouchActionType Type { get; }
-
-        public bool IsInContact { get; }
     }
 }

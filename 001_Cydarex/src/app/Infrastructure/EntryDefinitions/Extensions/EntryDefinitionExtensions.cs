@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Linq;
-using Cydarex.Constants;
 using Cydarex.Enums;
 using Cydarex.Models;
 using Cydarex.Utitlities;
@@ -12,11 +11,6 @@ namespace Cydarex.Infrastructure.EntryDefinitions.Extensions
     /// </summary>
     public static class EntryDefinitionExtensions
     {
-        public static IEntryDefinition GetEntryDefinition(this EntryEntity entry)
-        {
-            return entry == null ? null : EntryTypeDefinitionConstants.EntryDefinitions.FirstOrDefault(f => f.Id == entry.Type);
-        }
-
         public static bool IsEntryOfType(this EntryEntity entry, EntryTypes entryType)
         {
             return entry != null && entry.Type == (int)entryType;
