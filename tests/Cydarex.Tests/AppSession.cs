@@ -49,9 +49,9 @@ namespace Cydarex.Tests
         /// <summary>The app's process ends and starts again (same data, same server).</summary>
         public void Restart(string link = null)
         {
-            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             AndroidHost.Stop();
             Connectivity.ForgetListeners();
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             UiThread.Start();
             UiThread.Invoke(() =>
             {

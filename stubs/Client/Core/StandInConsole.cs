@@ -60,13 +60,14 @@ namespace Cydarex.Stubs
             DialogsChanged?.Invoke();
         }
 
-        /// <summary>Forgets the printed lines and dismisses the open dialogs (between test runs).</summary>
+        /// <summary>The app's process ends (between test runs): forgets the printed lines and the open dialogs, unanswered.</summary>
         public static void Reset()
         {
             lock (lines)
                 lines.Clear();
-            foreach (var dialog in Dialogs)
-                dialog.Choose(null);
+            lock (dialogs)
+                dialogs.Clear();
+            DialogsChanged?.Invoke();
         }
     }
 
