@@ -103,17 +103,6 @@ namespace Xamarin.Forms
 
         protected override bool IsEnabledCore => CurrentCommand?.CanExecute(CurrentParameter) ?? true;
 
-        void CommandChanged(ICommand oldCommand, ICommand newCommand)
-        {
-            if (oldCommand != null)
-                oldCommand.CanExecuteChanged -= CanExecuteChanged;
-            if (newCommand != null)
-                newCommand.CanExecuteChanged += CanExecuteChanged;
-            RefreshIsEnabledProperty();
-        }
-
-        void CanExecuteChanged(object sender, EventArgs e) => RefreshIsEnabledProperty();
-
         /// <summary>A person's click: nothing when disabled, else the command and then Clicked.</summary>
         public void SendClicked()
         {

@@ -8,6 +8,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Windows.Input;
 using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
@@ -328,6 +329,18 @@ namespace Xamarin.Forms
         protected virtual bool IsEnabledCore => true;
 
         protected void RefreshIsEnabledProperty() => SetLocalKeepingBindings(IsEnabledProperty, isEnabledExplicit);
+
+        /// <summary>A command element follows its command's CanExecuteChanged, and the one that replaces it.</summary>
+        protected void CommandChanged(ICommand oldCommand, ICommand newCommand)
+        {
+            if (oldCommand != null)
+                oldCommand.CanExecuteChanged -= CanExecuteChanged;
+            if (newCommand != null)
+                newCommand.CanExecuteChanged += CanExecuteChanged;
+            RefreshIsEnabledProperty();
+        }
+
+        void CanExecuteChanged(object sender, EventArgs e) => RefreshIsEnabledProperty();
 
         void SetLocalKeepingBindings(BindableProperty property, object value) => SetLocal(property, value, clearBindings: false, fromBinding: GetBinding(property));
 

@@ -347,17 +347,6 @@ namespace Xamarin.Forms
 
         protected override bool IsEnabledCore => Command?.CanExecute(CommandParameter) ?? true;
 
-        void CommandChanged(ICommand oldCommand, ICommand newCommand)
-        {
-            if (oldCommand != null)
-                oldCommand.CanExecuteChanged -= CanExecuteChanged;
-            if (newCommand != null)
-                newCommand.CanExecuteChanged += CanExecuteChanged;
-            RefreshIsEnabledProperty();
-        }
-
-        void CanExecuteChanged(object sender, EventArgs e) => RefreshIsEnabledProperty();
-
         void IsRefreshingChanged(bool refreshing)
         {
             if (!refreshing)
