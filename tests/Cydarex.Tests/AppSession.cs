@@ -50,6 +50,7 @@ namespace Cydarex.Tests
         public void Restart(string link = null)
         {
             AndroidHost.Stop();
+            UiThread.EndProcess();
             Connectivity.ForgetListeners();
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             UiThread.Start();

@@ -12,9 +12,10 @@ namespace Cydarex.Stubs
     {
         static readonly BlockingCollection<(SendOrPostCallback callback, object state)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
         static Thread thread;
-        static int busy;
+        bool ended;
 
-        public static UiThread Context { get; } = new UiThread();
+        /// <summary>The context of the running app; awaits started on the UI thread come back through it.</summary>
+        public static UiThread Context { get; private set; } = new UiThread();
 
         public static bool IsStarted => thread != null;
 
@@ -31,12 +32,18 @@ namespace Cydarex.Stubs
             }
         }
 
+        /// <summary>Tests: the app's process ends. What its awaits would still bring back to the UI thread is dropped.</summary>
+        public static void EndProcess()
+        {
+            Context.ended = true;
+            Context = new UiThread();
+        }
+
         static void Loop()
         {
-            SetSynchronizationContext(Context);
             foreach (var (callback, state) in queue.GetConsumingEnumerable())
             {
-                Interlocked.Increment(ref busy);
+                SetSynchronizationContext(Context);
                 try
                 {
                     callback(state);
@@ -44,10 +51,6 @@ namespace Cydarex.Stubs
                 catch (Exception ex)
                 {
                     StandInConsole.Print("Unhandled exception on the UI thread: " + ex);
-                }
-                finally
-                {
-                    Interlocked.Decrement(ref busy);
                 }
             }
         }
@@ -65,7 +68,7 @@ namespace Cydarex.Stubs
             if (thread == null)
                 d(state);
             else
-                queue.Add((d, state));
+                queue.Add((s => { if (!ended) d(s); }, state));
         }
 
         public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
