@@ -120,6 +120,7 @@ namespace Cydarex.Tests
             app.Tap("Sales History");
             app.WaitFor("\nSu\n");
             var complete = Shown().First(d => !d.IsMissing);
+            var month = UiThread.Invoke(() => Calendar().SelectedMonthData);
             app.Tap(complete.DayNumber.ToString());
             app.WaitFor("[Button: Edit]");
             app.Tap("Edit");
@@ -128,7 +129,8 @@ namespace Cydarex.Tests
             Assert.Contains("[Button (disabled): Submit]", app.WaitFor("saying why the sales amount was changed"));
             app.Type("Comment", "Recounted the till");
             app.Tap("Submit");
-            WaitUntil(() => Held(app, Harbour, 1, complete.EntryDate.Value) == "1600.00" && app.Screen.Contains("\nSu\n"));
+            WaitUntil(() => Held(app, Harbour, 1, complete.EntryDate.Value) == "1600.00" && app.Screen.Contains("\nSu\n")
+                && UiThread.Invoke(() => Calendar()?.SelectedMonthData) is { } reloaded && reloaded != month); // the calendar has reloaded
 
             var missing = Shown().First(d => d.IsMissing);
             app.Tap(missing.DayNumber.ToString());
