@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Cydarex.Host;
 using Cydarex.Server;
 using Cydarex.Stubs;
+using GraphQL.Client.Http;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
@@ -51,6 +52,7 @@ namespace Cydarex.Tests
         {
             AndroidHost.Stop();
             UiThread.EndProcess();
+            GraphQLHttpClient.EndProcess();
             Connectivity.ForgetListeners();
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             UiThread.Start();

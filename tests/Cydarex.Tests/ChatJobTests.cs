@@ -160,6 +160,8 @@ namespace Cydarex.Tests
             app.WaitFor("| Centre Team | The lift is fixed");
             app.Tap("Back");
             app.WaitFor("Daily Sales");
+            app.Restart(); // the signed-in launch opens the subscriptions again
+            app.WaitFor("> 9 days");
             await AsGrace(app, $"sendMessage2(ChatId: \"{CentreTeam}\", MessageType: Text, Content: \"Lift closed again\")");
             Until(() => LocalNotificationCenter.Shown.Any(n => n.Title == "Centre Team" && n.Description.Contains("Lift closed again")));
             var shown = LocalNotificationCenter.Shown.Select(n => n.Title + ": " + n.Description).ToList();

@@ -22,23 +22,27 @@ namespace Cydarex.Infrastructure
         private readonly INavigationService _navigationService;
         private readonly IAuthenticationManager _authenticationManager;
         private readonly IUserLoginService _userLoginService;
-        private readonly INetworkService _networkService;
+        private readonly IGraphQLManager _graphQLManager;
         private readonly ILocalNotificationService _localNotificationService;
         private readonly IErrorLogger _errorLogger;
 
         public AppBootstrap(INavigationService navigationService,
                             IAuthenticationManager authenticationManager,
                             IUserLoginService userLoginService,
-                            INetworkService networkService,
+                            IGraphQLManager graphQLManager,
                             ILocalNotificationService localNotificationService,
                             IErrorLogger errorLogger)
         {
             _navigationService = navigationService;
             _authenticationManager = authenticationManager;
             _userLoginService = userLoginService;
-            _networkService = networkService;
+            _graphQLManager = graphQLManager;
             _localNotificationService = localNotificationService;
             _errorLogger = errorLogger;
+
+            // the subscriptions of an earlier process ended with it: its flags must not hold this one back
+            Preferences.Remove("IsSubscribedToMessage");
+            Preferences.Remove("IsSubscribedToChat");
         }
 
         public async Task Init()
@@ -61,6 +65,7 @@ namespace Cydarex.Infrastructure
                 }
 
                 await _userLoginService.ProcessLoggedUser(true);
+                await SubscribeToGraphQL();
 
                 switch (App.RetailerInfo.CollectionType)
                 {
@@ -87,6 +92,24 @@ namespace Cydarex.Infrastructure
                 {
                     ErrorMessageList = new List<string> { ex.Message }
                 });
+            }
+        }
+
+        private async Task SubscribeToGraphQL()
+        {
+            if (!Preferences.Get("IsSubscribedToMessage", false))
+            {
+                await _graphQLManager.SubscribeToSendMessage();
+                Preferences.Set("IsSubscribedToMessage", true);
+            }
+
+            if (!Preferences.Get("IsSubscribedToChat", false))
+            {
+                await _graphQLManager.SubscribeToAddUserToChat();
+                await _graphQLManager.SubscribeToDeleteUserFromChat();
+                await _graphQLManager.SubscribeToChatEdited();
+                await _graphQLManager.SubscribeToChatDeleted();
+                Preferences.Set("IsSubscribedToChat", true);
             }
         }
 

@@ -5,6 +5,7 @@
 // "error" -> OnError, "complete" -> OnCompleted, "ka" ignored; disposing the subscription sends "stop".
 // One background receive loop per client; no automatic reconnect (a later InitializeWebsocketConnection or
 // subscription opens a new socket). A lost connection goes to the subscription's exception handler (else OnError).
+// EndProcess (tests) disposes every client that opened a websocket, as the end of the app's process closes them.
 // TLS: a loopback host's self-signed certificate (the backend stand-in makes one at each start) is accepted;
 // any other host gets the normal validation.
 using System;
@@ -32,6 +33,7 @@ namespace GraphQL.Client.Http
     public partial class GraphQLHttpClient
     {
         static readonly TimeSpan AckTimeout = TimeSpan.FromSeconds(30);
+        static readonly ConcurrentDictionary<GraphQLHttpClient, bool> withWebsocket = new ConcurrentDictionary<GraphQLHttpClient, bool>();
 
         readonly object _socketLock = new object();
         readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
@@ -53,8 +55,16 @@ namespace GraphQL.Client.Http
             });
         }
 
+        /// <summary>Tests: the app's process ends, and with it every websocket its clients opened.</summary>
+        public static void EndProcess()
+        {
+            foreach (var client in withWebsocket.Keys)
+                client.Dispose();
+        }
+
         public void Dispose()
         {
+            withWebsocket.TryRemove(this, out _);
             _disposed = true;
             _closing.Cancel();
             HttpClient.Dispose();
@@ -66,6 +76,7 @@ namespace GraphQL.Client.Http
             {
                 if (_disposed)
                     throw new ObjectDisposedException(nameof(GraphQLHttpClient));
+                withWebsocket.TryAdd(this, true);
                 if (_connecting == null || _connecting.IsFaulted || _connecting.IsCanceled)
                     _connecting = ConnectAsync();
                 return _connecting;

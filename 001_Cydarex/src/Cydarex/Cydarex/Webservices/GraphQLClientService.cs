@@ -644,15 +644,15 @@ namespace Cydarex.Webservices
 
             string content = string.Empty;
 
-            if (messageData.MessageType.Equals(MessageUtils.MessageType.Image))
+            if (messageData.MessageType.Equals(MessageUtils.MessageType.Image.ToString()))
             {
                 content = "New image.";
             }
-            else if (messageData.MessageType.Equals(MessageUtils.MessageType.Video))
+            else if (messageData.MessageType.Equals(MessageUtils.MessageType.Video.ToString()))
             {
                 content = "New video.";
             }
-            else if (messageData.MessageType.Equals(MessageUtils.MessageType.Attachment))
+            else if (messageData.MessageType.Equals(MessageUtils.MessageType.Attachment.ToString()))
             {
                 content = "New attachment.";
             }
