@@ -509,21 +509,6 @@ namespace Cydarex.Server
                 return true;
             }
         }
-
-        /// <summary>Removes a user from a chat and tells them through subscribeToDeleteUserFromChat.</summary>
-        public bool RemoveUserFromChat(string chatId, string sub)
-        {
-            lock (Sync)
-            {
-                var chat = Chats.FirstOrDefault(c => c.ChatId == chatId);
-                var member = chat?.MemberList.FirstOrDefault(m => m.Sub == sub);
-                if (member == null) return false;
-                chat.MemberList.Remove(member);
-                chat.LastChange = DateTime.UtcNow;
-                Hub.Publish("subscribeToDeleteUserFromChat", GraphQLApi.ChatRowOf(this, chat, member), new[] { sub });
-                return true;
-            }
-        }
     }
 
     /// <summary>

@@ -52,28 +52,6 @@ namespace Cydarex.Tests
             Assert.Equal("1.234,50", gross.GetCultureFormattedValue("1234.5"));
         }
 
-        [Fact]
-        public void Tolerance_AsksForACommentWhenAnAmountLeavesItsRange()
-        {
-            RetailerCulture("en-GB");
-            Assert.True(Entry(EntryTypes.GrossSales, "1,500.00").IsOutOfTolerance());
-            Assert.True(Entry(EntryTypes.GrossSales, "99").IsOutOfTolerance());
-            Assert.False(Entry(EntryTypes.GrossSales, "500").IsOutOfTolerance());
-
-            var validator = new DataValidator();
-            var comment = Entry(EntryTypes.Comment, "");
-            comment.HasChangedSaleAmount = true;
-            validator.ValidateOnToleranceCheck(true, comment);
-            Assert.False(string.IsNullOrEmpty(comment.ValidationText));
-
-            validator.ValidateOnToleranceCheck(false, comment);
-            Assert.Equal(string.Empty, comment.ValidationText);
-
-            comment.Value = "Closed early <b>";
-            validator.ValidateEntry(comment);
-            Assert.Equal(ErrorMessageConstants.MessageSpecialCharacterNotAllowed, comment.ValidationText);
-        }
-
         static string Jwt(DateTimeOffset expires) =>
             "eyJhbGciOiJSUzI1NiJ9." + Base64UrlEncoder.Encode("{\"exp\":" + expires.ToUnixTimeSeconds() + ",\"username\":\"u\"}") + ".c2ln";
 

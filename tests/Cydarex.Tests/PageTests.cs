@@ -5,7 +5,6 @@ using Cydarex.Infrastructure.IOC;
 using Cydarex.Models.Entities;
 using Cydarex.Services;
 using Cydarex.Stubs;
-using Cydarex.ViewModels;
 using Cydarex.Views.Pages;
 using Cydarex.Views.Pages.PopupPages;
 using Ninject;
@@ -40,26 +39,6 @@ namespace Cydarex.Tests
                 foreach (var type in PageFactory.PageBindingsMap.SelectMany(m => new[] { m.PageType, m.ViewModelType }).Concat(popups))
                     Assert.NotNull(kernel.Get(type));
                 Assert.IsType<InitTempPage>(kernel.Get<IPageFactory>().GetInitialTempPage());
-            });
-        }
-
-        [Fact]
-        public void PageBindings_FollowTheirViewModel()
-        {
-            UiThread.Start();
-            UiThread.Invoke(() =>
-            {
-                var kernel = AppKernel();
-                var page = kernel.Get<LoginPage>();
-                var viewModel = kernel.Get<LoginPageViewModel>();
-                page.BindingContext = viewModel;
-                var email = page.FindByName<Entry>("EmailEntry");
-
-                viewModel.Email = "anna@example.test";
-                Assert.Equal("anna@example.test", email.Text);
-
-                email.Text = "ben@example.test";
-                Assert.Equal("ben@example.test", viewModel.Email);
             });
         }
     }

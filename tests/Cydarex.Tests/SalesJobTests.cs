@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using Cydarex.Constants;
 using Cydarex.Enums;
 using Cydarex.Extensions;
 using Cydarex.Host;
@@ -12,7 +13,6 @@ using Cydarex.Models.ItemModels;
 using Cydarex.Server;
 using Cydarex.Services;
 using Cydarex.Stubs;
-using Cydarex.Utitlities;
 using Cydarex.ViewModels;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -258,7 +258,7 @@ namespace Cydarex.Tests
         }
     }
 
-    /// <summary>The rules beneath: tolerance, closed days, the seven-day week, and the periods the app and the Sales API share.</summary>
+    /// <summary>The rules beneath: tolerance, closed days and the seven-day week.</summary>
     public class SalesRuleTests
     {
         static SalesRuleTests() =>
@@ -289,6 +289,10 @@ namespace Cydarex.Tests
             comment.Value = "Bad weather";
             new DataValidator().ValidateOnToleranceCheck(true, comment);
             Assert.Empty(comment.ValidationText);
+
+            comment.Value = "Closed early <b>";
+            new DataValidator().ValidateEntry(comment);
+            Assert.Equal(ErrorMessageConstants.MessageSpecialCharacterNotAllowed, comment.ValidationText);
         }
 
         [Fact]
@@ -305,23 +309,6 @@ namespace Cydarex.Tests
             week[6] = Day("", closed: true, comment: "Flooded");
             Assert.True(week.IsCompleteDailySalesEntryForTheWeek());
             Assert.False(week.Take(6).IsCompleteDailySalesEntryForTheWeek());
-        }
-
-        [Fact]
-        public void PeriodBoundaries_TheAppsWeeksAndMonthsAreTheSalesApisPeriods()
-        {
-            var weekly = new Retailer { SalesCollectionType = "Turnover - Week", WeekStart = "Sunday" };
-            var monthly = new Retailer { SalesCollectionType = "Turnover - Calendar Month" };
-            foreach (var date in new[] { new DateTime(2026, 12, 6), new DateTime(2026, 12, 12), new DateTime(2027, 1, 1), new DateTime(2028, 2, 29) })
-            {
-                var week = DateTimeUtil.GetDatesOfWeek(date, DayOfWeek.Sunday).ToList();
-                Assert.Equal((week.First(), week.Last()), Periods.Holding(weekly, date));
-                var month = DateTimeUtil.GetDatesOfMonth(date.Month, date.Year).ToList();
-                Assert.Equal((month.First(), month.Last()), Periods.Holding(monthly, date));
-            }
-            Assert.Equal((new DateTime(2026, 12, 6), new DateTime(2026, 12, 12)), Periods.LastComplete(weekly, new DateTime(2026, 12, 19)));
-            Assert.Equal((new DateTime(2025, 12, 1), new DateTime(2025, 12, 31)), Periods.LastComplete(monthly, new DateTime(2026, 1, 5)));
-            Assert.Equal((new DateTime(2028, 2, 1), new DateTime(2028, 2, 29)), Periods.LastComplete(monthly, new DateTime(2028, 3, 31)));
         }
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for Plugin.FirebasePushNotification (Android, Firebase Cloud Messaging): Initialize (at process start) gets
 // the device's registration token — made once, a GUID-based string kept in a file under Xamarin.Essentials
 // FileSystem.AppDataDirectory, so it stays the same across runs — and, when the token is new (or reset), raises
-// OnTokenRefresh once a handler is attached, on a worker thread as FCM's service does. DeliverMessage is the push
-// message arriving from FCM (the host or a test sends it): OnNotificationReceived is raised and a message with a title
-// or body is shown as a line "Push notification: <title>: <body>" on the host's console.
+// OnTokenRefresh once a handler is attached, on a worker thread as FCM's service does. No push message reaches this
+// machine: OnNotificationReceived is there for the app to attach to and is never raised, and ProcessIntent has no
+// notification data to open.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -34,11 +34,6 @@ namespace Cydarex.Stubs
             get { lock (lines) return lines.ToList(); }
         }
 
-        public static IReadOnlyList<PendingDialog> Dialogs
-        {
-            get { lock (dialogs) return dialogs.ToList(); }
-        }
-
         public static PendingDialog TopDialog
         {
             get { lock (dialogs) return dialogs.LastOrDefault(); }

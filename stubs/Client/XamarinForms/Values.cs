@@ -258,7 +258,6 @@ namespace Xamarin.Forms
     public enum NamedSize { Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption }
     [Flags] public enum TextDecorations { None = 0, Underline = 1 }
     public enum TextTransform { None, Default }
-    public enum TextType { Text }
     public enum StackOrientation { Vertical, Horizontal }
     public enum ScrollOrientation { Vertical, Horizontal }
     public enum ScrollBarVisibility { Default, Always, Never }
@@ -267,7 +266,6 @@ namespace Xamarin.Forms
     [Flags] public enum AbsoluteLayoutFlags { None = 0, PositionProportional = 3, All = -1 }
     public enum ReturnType { Default, Done, Go, Next, Search, Send }
     public enum EditorAutoSizeOption { Disabled, TextChanges }
-    public enum ClearButtonVisibility { Never }
     public enum SeparatorVisibility { Default, None }
     public enum FlowDirection { MatchParent, LeftToRight }
     public enum SelectionMode { None, Single, Multiple }

@@ -17,12 +17,6 @@ namespace Xamarin.Forms.Xaml
         public XamlCompilationOptions XamlCompilationOptions { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class XamlFilePathAttribute : Attribute
-    {
-        public string FilePath { get; }
-    }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public sealed class RuntimeNamePropertyAttribute : Attribute
     {
