@@ -49,9 +49,16 @@ namespace Cydarex.Tests
             app.WaitFor("Choose action:");
             app.Tap("Edit");
             app.WaitFor("Enter new chat title:");
+            app.Type("input", "Lift broken");
+            app.Tap("Cancel");
+            TextScreen.LongPress("Lift out of order");
+            app.WaitFor("Choose action:");
+            app.Tap("Edit");
+            app.WaitFor("Enter new chat title:");
             app.Type("input", "Lift repaired");
             app.Tap("Ok");
             app.WaitFor("| Lift repaired | No messages yet");
+            Assert.Single(StandInConsole.Lines, l => l == "Loading: Updating...");
             TextScreen.LongPress("Lift repaired");
             app.WaitFor("Choose action:");
             app.Tap("Delete");

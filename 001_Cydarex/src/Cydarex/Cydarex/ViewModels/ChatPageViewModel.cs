@@ -627,7 +627,7 @@ namespace Cydarex.ViewModels
             }
             catch (UnAuthorizedException)
             {
-                await ShowAuthenticationPage();
+                throw;
             }
             catch (Exception e)
             {
@@ -771,7 +771,7 @@ namespace Cydarex.ViewModels
             if (chatItemModel.IsCreator.HasValue && (chatItemModel.IsCreator == true || chatItemModel.IsAdmin))
             {
                 PromptResult result = await UserDialogs.Instance.PromptAsync("Enter new chat title:", chatItemModel.Title);
-                if (result != null && !string.IsNullOrEmpty(result.Text.ToString()))
+                if (result != null && result.Ok && !string.IsNullOrEmpty(result.Text.ToString()))
                 {
                     string chatName = result.Text.ToString();
                     try
