@@ -588,6 +588,8 @@ namespace Cydarex.ViewModels
         private async Task OpenDocumentsData(DocumentForConsentEntity docInfo)
         {
             string presignedUrl = await QueryPresignedUrlData(docInfo.Key);
+            if (string.IsNullOrEmpty(presignedUrl))
+                return;
             string encodedUrl = HttpUtility.UrlEncode(presignedUrl);
             string pdfUrl = "https://docs.google.com/viewer?url=" + encodedUrl + "&embedded=true";
 

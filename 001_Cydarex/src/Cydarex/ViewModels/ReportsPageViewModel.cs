@@ -138,6 +138,8 @@ namespace Cydarex.ViewModels
         {
             if (IsNetworkOffline) return;
             var presignedUrl = await QueryPresignedUrlData(reportListData.Key);
+            if (string.IsNullOrEmpty(presignedUrl))
+                return;
 
             var encodedUrl = HttpUtility.UrlEncode(presignedUrl);
             var pdfUrl = "https://docs.google.com/viewer?url=" + encodedUrl + "&embedded=true";

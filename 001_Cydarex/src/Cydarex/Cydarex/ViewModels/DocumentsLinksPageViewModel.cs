@@ -239,6 +239,8 @@ namespace Cydarex.ViewModels
         private async Task OpenDocumentsData(DocumentsData documentsData)
         {
             string presignedUrl = await QueryPresignedUrlData(documentsData.S3Key);
+            if (string.IsNullOrEmpty(presignedUrl))
+                return;
             var encodedUrl = HttpUtility.UrlEncode(presignedUrl);
             var pdfUrl = "https://docs.google.com/viewer?url=" + encodedUrl + "&embedded=true";
             var pdfLink = Device.RuntimePlatform == "Android" ? pdfUrl : presignedUrl;
