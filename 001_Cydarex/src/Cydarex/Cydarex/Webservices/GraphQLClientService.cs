@@ -59,19 +59,20 @@ namespace Cydarex.Webservices
             var graphQLResponse = new GraphQLResponseEntity();
             try
             {
-                _graphQLClient = new GraphQLHttpClient(_config.GraphQLClientBaseUrl, new NewtonsoftJsonSerializer());
+                using (var graphQLClient = new GraphQLHttpClient(_config.GraphQLClientBaseUrl, new NewtonsoftJsonSerializer()))
+                {
+                    graphQLClient.HttpClient.DefaultRequestHeaders.Add("Authorization", token);
 
-                _graphQLClient.HttpClient.DefaultRequestHeaders.Add("Authorization", token);
+                    var response = await graphQLClient.SendQueryAsync<object>(queryRequest);
 
-                var response = await _graphQLClient.SendQueryAsync<object>(queryRequest);
+                    var jsonResponse = JsonConvert.SerializeObject(response);
 
-                var jsonResponse = JsonConvert.SerializeObject(response);
+                    if (response.Data != null)
+                        graphQLResponse.Data = response.Data;
 
-                if (response.Data != null)
-                    graphQLResponse.Data = response.Data;
-
-                if (response.Errors != null)
-                    throw new GraphQLClientException(response.Errors.FirstOrDefault().Message.ToString());
+                    if (response.Errors != null)
+                        throw new GraphQLClientException(response.Errors.FirstOrDefault().Message.ToString());
+                }
             }
             catch (Exception ex)
             {
@@ -90,19 +91,20 @@ namespace Cydarex.Webservices
             var graphQLResponse = new GraphQLResponseEntity();
             try
             {
-                _graphQLClient = new GraphQLHttpClient(_config.GraphQLClientBaseUrl, new NewtonsoftJsonSerializer());
+                using (var graphQLClient = new GraphQLHttpClient(_config.GraphQLClientBaseUrl, new NewtonsoftJsonSerializer()))
+                {
+                    graphQLClient.HttpClient.DefaultRequestHeaders.Add("Authorization", token);
 
-                _graphQLClient.HttpClient.DefaultRequestHeaders.Add("Authorization", token);
+                    var response = await graphQLClient.SendMutationAsync<object>(queryRequest);
 
-                var response = await _graphQLClient.SendMutationAsync<object>(queryRequest);
+                    var jsonResponse = JsonConvert.SerializeObject(response);
 
-                var jsonResponse = JsonConvert.SerializeObject(response);
+                    if (response.Data != null)
+                        graphQLResponse.Data = response.Data;
 
-                if (response.Data != null)
-                    graphQLResponse.Data = response.Data;
-
-                if (response.Errors != null)
-                    throw new GraphQLClientException(response.Errors.FirstOrDefault().Message.ToString());
+                    if (response.Errors != null)
+                        throw new GraphQLClientException(response.Errors.FirstOrDefault().Message.ToString());
+                }
             }
             catch (Exception ex)
             {
@@ -121,19 +123,20 @@ namespace Cydarex.Webservices
             var graphQLResponse = new GraphQLResponseEntity();
             try
             {
-                _graphQLClient = new GraphQLHttpClient(_config.GraphQLClientBaseUrl, new NewtonsoftJsonSerializer());
+                using (var graphQLClient = new GraphQLHttpClient(_config.GraphQLClientBaseUrl, new NewtonsoftJsonSerializer()))
+                {
+                    graphQLClient.HttpClient.DefaultRequestHeaders.Add("Authorization", token);
 
-                _graphQLClient.HttpClient.DefaultRequestHeaders.Add("Authorization", token);
+                    var response = await graphQLClient.SendMutationAsync<object>(queryRequest);
 
-                var response = await _graphQLClient.SendMutationAsync<object>(queryRequest);
+                    var jsonResponse = JsonConvert.SerializeObject(response);
 
-                var jsonResponse = JsonConvert.SerializeObject(response);
+                    if (response.Data != null)
+                        graphQLResponse.Data = response.Data;
 
-                if (response.Data != null)
-                    graphQLResponse.Data = response.Data;
-
-                if (response.Errors != null)
-                    throw new GraphQLClientException(response.Errors.FirstOrDefault().Message.ToString());
+                    if (response.Errors != null)
+                        throw new GraphQLClientException(response.Errors.FirstOrDefault().Message.ToString());
+                }
             }
             catch (Exception ex)
             {
@@ -152,19 +155,20 @@ namespace Cydarex.Webservices
             var graphQLResponse = new GraphQLResponseEntity();
             try
             {
-                _graphQLClient = new GraphQLHttpClient(_config.GraphQLClientBaseUrl, new NewtonsoftJsonSerializer());
+                using (var graphQLClient = new GraphQLHttpClient(_config.GraphQLClientBaseUrl, new NewtonsoftJsonSerializer()))
+                {
+                    graphQLClient.HttpClient.DefaultRequestHeaders.Add("Authorization", token);
 
-                _graphQLClient.HttpClient.DefaultRequestHeaders.Add("Authorization", token);
+                    var response = await graphQLClient.SendMutationAsync<object>(queryRequest);
 
-                var response = await _graphQLClient.SendMutationAsync<object>(queryRequest);
+                    var jsonResponse = JsonConvert.SerializeObject(response);
 
-                var jsonResponse = JsonConvert.SerializeObject(response);
+                    if (response.Data != null)
+                        graphQLResponse.Data = response.Data;
 
-                if (response.Data != null)
-                    graphQLResponse.Data = response.Data;
-
-                if (response.Errors != null)
-                    throw new GraphQLClientException(response.Errors.FirstOrDefault().Message.ToString());
+                    if (response.Errors != null)
+                        throw new GraphQLClientException(response.Errors.FirstOrDefault().Message.ToString());
+                }
             }
             catch (Exception ex)
             {
