@@ -33,6 +33,8 @@ namespace Cydarex.Managers
         {
             var responseData = await _graphQLManager.QueryNewsFeedData(centreGuid, nextToken);
             var newsFeedData = ConvertNewsFeedDataResponseToEntity(responseData?.NewsFeedData);
+            if (newsFeedData == null)
+                return;
             var replace = string.IsNullOrEmpty(nextToken);
             SaveDataToCache(announcementType, newsFeedData, replace);
         }
