@@ -29,7 +29,7 @@ namespace Cydarex.Managers
             var chatItemModels = GetChatItemModelsFromCache();
             if (chatItemModels == null || !chatItemModels.Any()) return;
 
-            var itemsToKeep = chatItemModels.OrderBy(o => o.Timestamp).Take(20);
+            var itemsToKeep = chatItemModels.OrderByDescending(o => o.Timestamp).Take(20).OrderBy(o => o.Timestamp);
             var itemsToPurge = chatItemModels.Except(itemsToKeep);
 
             if (itemsToPurge != null && itemsToPurge.Any())
