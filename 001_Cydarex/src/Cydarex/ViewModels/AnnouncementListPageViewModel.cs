@@ -114,7 +114,7 @@ namespace Cydarex.ViewModels
             {
                 var param = new AnnouncementDetailPageParam()
                 {
-                    ImageSource = data.ImageUrl != null ? ImageSource.FromUri(new Uri(data.ImageUrl)) : ImageSource.FromResource("img_placeholder.png"),
+                    ImageSource = !string.IsNullOrEmpty(data.ImageUrl) ? ImageSource.FromUri(new Uri(data.ImageUrl)) : ImageSource.FromResource("img_placeholder.png"),
                     ElapsedTimeText = data.ElapsedTimeText,
                     PostText = data.PostText,
                     PostDateText = data.CreatedDateTime
