@@ -13,6 +13,7 @@ using Cydarex.Views.Pages;
 using SkiaSharp;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Cydarex.Tests
@@ -94,6 +95,15 @@ namespace Cydarex.Tests
             app.Tap("Fashion");
             app.Tap("Others");
             Until(app, s => s.Contains("Noodle Bar") && s.Contains("Crust Bakery"), "the whole list again");
+
+            TextScreen.Refresh();
+            app.WaitFor("Load More Discounts");
+            app.Tap("Food and Beverage");
+            Until(app, s => !s.Contains("Stride Shoes"), "the Food and Beverage filter");
+            app.Tap("Load More Discounts");
+            Assert.DoesNotContain("Lumen Opticians", Until(app, s => s.Contains("Crust Bakery"), "the next page under the filter"));
+            app.Tap("Food and Beverage");
+            Until(app, s => s.Contains("Lumen Opticians") && s.Contains("Stride Shoes"), "the whole list with the page loaded under the filter");
         }
 
         [Fact]

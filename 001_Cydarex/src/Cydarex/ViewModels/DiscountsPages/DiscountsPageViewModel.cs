@@ -492,17 +492,14 @@ namespace Cydarex.ViewModels
                                     Category = data.Category
                                 };
 
-                                if(DiscountItemList != null && DiscountItemList.Any())
-                                {
-                                    DiscountItemList.Add(discountItem);
-                                }
+                                UnfilteredDiscountItemList.Add(discountItem);
                             }
 
                             // the list view holds a copy of a plain list: hand it the longer list anew
-                            var shownList = new List<DiscountItemModel>(DiscountItemList);
-                            if (DiscountItemList == UnfilteredDiscountItemList)
-                                UnfilteredDiscountItemList = shownList;
-                            DiscountItemList = shownList;
+                            var shownList = UnfilteredDiscountItemList.Where(x => !x.IsEmpty).ToList();
+                            AddEmptyItemsToList(shownList);
+                            UnfilteredDiscountItemList = shownList;
+                            SetDiscountFilter();
                         }
                     }
                 }
