@@ -457,7 +457,7 @@ namespace Cydarex.ViewModels
         {
             ObservableCollection<EventDataModel> upcomingEventsDataList = await QueryUpcomingEventsData();
 
-            if (upcomingEventsDataList != null && upcomingEventsDataList.Any())
+            if (upcomingEventsDataList != null)
             {
                 UpcomingEventsDataList = upcomingEventsDataList;
                 HasUpcomingEvents = UpcomingEventsDataList.Any();
@@ -473,7 +473,7 @@ namespace Cydarex.ViewModels
         {
             ObservableCollection<EventDataModel> pastEventsDataList = await QueryPastEventsData();
 
-            if (pastEventsDataList != null && pastEventsDataList.Any())
+            if (pastEventsDataList != null)
             {
                 PastEventsDataList = pastEventsDataList;
                 HasPastEvents = PastEventsDataList.Any();
