@@ -337,8 +337,7 @@ namespace Cydarex.ViewModels
                 }
                 else
                 {
-                    LogError(ex);
-                    NavigateToErrorPage(ex);
+                    throw;
                 }
             }
         }
