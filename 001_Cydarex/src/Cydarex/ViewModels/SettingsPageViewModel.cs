@@ -36,13 +36,15 @@ namespace Cydarex.ViewModels
 
         public void LoadProperties()
         {
+            AppVersion = $"{VersionTracking.CurrentVersion}.{VersionTracking.CurrentBuild}";
             CultureInfo cultureInfo = App.RetailerInfo?.CultureInfo;
+            if (cultureInfo == null)
+                return;
             RegionInfo regionInfo = new RegionInfo(cultureInfo.Name);
             CurrencySymbol = cultureInfo.NumberFormat.CurrencySymbol;
             CurrencyName = regionInfo.CurrencyEnglishName;
             CultureName = cultureInfo.EnglishName;
             CultureCode = cultureInfo.Name;
-            AppVersion = $"{VersionTracking.CurrentVersion}.{VersionTracking.CurrentBuild}";
         }
         public override void OnConnectivityStateChanged(bool isOnline)
         {
