@@ -133,6 +133,7 @@ namespace Cydarex.ViewModels
             finally
             {
                 IsBusy = false;
+                OnPropertyChanged(nameof(IsPullToRefreshEnabled));
             }
         }
 

@@ -174,6 +174,7 @@ namespace Cydarex.ViewModels.Weekly
             finally
             {
                 IsBusy = false;
+                OnPropertyChanged(nameof(IsPullToRefreshEnabled));
             }
         }
 
