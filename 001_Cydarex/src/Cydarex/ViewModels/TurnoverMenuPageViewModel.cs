@@ -276,6 +276,12 @@ namespace Cydarex.ViewModels
         {
             _lastMonthEntry = await GetLastMonthEntry();
 
+            if (_lastMonthEntry == null)
+            {
+                OnPropertyChanged("HasError");
+                return;
+            }
+
             var param = new TurnoverEntryPageParam
             {
                 MonthEntryEntity = _lastMonthEntry,
