@@ -77,7 +77,10 @@ namespace Cydarex.Views.Controls
         private static void OnSelectedIndexChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var carouselIndicator = ((CarouselDaysIndicator)bindable);
-            var selectedIndicatorItem = carouselIndicator.IndicatorList[carouselIndicator.SelectedIndex];
+            var list = carouselIndicator.IndicatorList;
+            if (list == null || carouselIndicator.SelectedIndex < 0 || carouselIndicator.SelectedIndex >= list.Count)
+                return;
+            var selectedIndicatorItem = list[carouselIndicator.SelectedIndex];
 
             selectedIndicatorItem.IsSelected = true;
             foreach (var item in carouselIndicator.IndicatorList.Where(c => c.Text != selectedIndicatorItem.Text))
