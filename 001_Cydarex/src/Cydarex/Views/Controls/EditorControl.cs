@@ -64,6 +64,9 @@ namespace Cydarex.Views.Controls
         {
             var editorControl = (Editor) sender;
 
+            if (e.NewTextValue == null)
+                return;
+
             if (e.NewTextValue.Length - 1 >= MaxLength)
                 ((Editor) sender).Text = e.OldTextValue;
 
