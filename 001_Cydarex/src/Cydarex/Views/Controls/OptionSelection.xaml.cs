@@ -85,8 +85,8 @@ namespace Cydarex.Views.Controls
                     item.IsSelected = (item.Value == selectedOption.Value);
                 }
                 var customer = list.FirstOrDefault(c => c.Value == selectedOption.Value);
-                customer.IsSelected = true;
-                control.Value = customer.Value;
+                if (customer != null) customer.IsSelected = true;
+                control.Value = customer != null ? customer.Value : selectedOption.Value;
                 control.Options = list;
             }
         }
