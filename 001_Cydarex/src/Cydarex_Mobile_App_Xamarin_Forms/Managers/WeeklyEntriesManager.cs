@@ -179,6 +179,10 @@ namespace Cydarex.Managers
             var entryData = ExtractEntryData(valuesGrid);
             var entryDefinitionsIDsForSaleAmount = HelperMethodsUtil.GetEntryIdsForSaleAmount();
             var saleItem = valuesGrid.FirstOrDefault(c => entryDefinitionsIDsForSaleAmount.Contains(c.AuditTypeId));
+            if (saleItem == null)
+            {
+                throw new Exception(ErrorMessageConstants.MessageNoSalesData);
+            }
             var weekEntry = new WeekEntryEntity
             {
                 EntryInputItemDataList = entryData,
