@@ -458,7 +458,7 @@ namespace Cydarex.Managers
 
             foreach (var groupByDate in groupedByDate)
             {
-                IEnumerable<ValueGridResponse> records = valuesGrid.Where(v => v.StartDate == groupByDate.Key);
+                IEnumerable<ValueGridResponse> records = valuesGrid.Where(v => v.StartDate.Date == groupByDate.Key);
 
                 List<EntryInputItemData> entriesData = ExtractEntryData(records);
 
