@@ -295,6 +295,10 @@ namespace Cydarex.Managers
 
       IEnumerable<int> entryDefinitionsIDsForSaleAmount = HelperMethodsUtil.GetEntryIdsForSaleAmount();
       ValueGridResponse matchingItem = valuesGrid.FirstOrDefault(c => entryDefinitionsIDsForSaleAmount.Contains(c.AuditTypeId));
+      if (matchingItem is null)
+      {
+        throw new Exception(ErrorMessageConstants.MessageNoSalesData);
+      }
 
       var monthEntry = new TurnoverMonthEntryEntity
       {
