@@ -71,6 +71,7 @@ namespace Cydarex.ViewModels
             messagingHub.Subscribe(this, new List<string>() { "ReloadHistoricalSalesPage", "AmendmentOfHistorySalesEntry" });
 
             _settingsFirstDayOfWeek = ((DailySalesRetailerEntity)(object)App.RetailerInfo).FirstDayOfWeek;
+            FillWeekHeader();
 
             RefreshPageCommand = new Command(async () => await LoadProperties(isAfterEntrySubmission: false));
             NavigateToEntryPageCommand = new Command<MissingDataItemDayInfo>(async (info) => await OnNavigateToEntryPage(info));
