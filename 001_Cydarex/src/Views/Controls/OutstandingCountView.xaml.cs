@@ -23,7 +23,7 @@ namespace Cydarex.Views.Controls
             nameof(CountText), typeof(string), typeof(OutstandingCountView), "0", BindingMode.TwoWay);
 
         public static readonly BindableProperty CollectionTypeProperty = BindableProperty.Create(
-            nameof(CollectionType), typeof(SaleCollectionType), typeof(OutstandingCountView), null, BindingMode.TwoWay);
+            nameof(CollectionType), typeof(SaleCollectionType), typeof(OutstandingCountView), null, BindingMode.TwoWay, propertyChanged: OnCountChanged);
 
         static void OnCountChanged(BindableObject bindable, object oldValue, object newValue)
         {
