@@ -252,6 +252,9 @@ namespace Cydarex.ViewModels
                     "Cancel",
                     "Email");
 
+            if (!result.Ok)
+                return;
+
             if (!string.IsNullOrEmpty(result.Value))
             {
                 IsBusy = true;
