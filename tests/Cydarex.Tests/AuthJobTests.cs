@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Cydarex.Tests
 {
-    /// <summary>Issue 7: launch, sign in, new and forgotten passwords, sign out, deep link and token refresh, as a person does them.</summary>
+    /// <summary>Launch, sign in, new and forgotten passwords, sign out, deep link and token refresh, as a person does them.</summary>
     public class AuthJobTests
     {
         const string Starter = "new.starter@harbourcoffee.test", StarterPassword = "Welcome1!";

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Cydarex.Tests
 {
-    /// <summary>Chats, messages and live chat updates (issue 12): user A in the app, user B through the server's GraphQL.</summary>
+    /// <summary>Chats, messages and live chat updates: user A in the app, user B through the server's GraphQL.</summary>
     public class ChatJobTests
     {
         const string CentreTeam = "2142d036-66e2-46cd-90d6-10926705665a", DeliveryBay = "efc7e913-039b-4bf1-9002-e76edf9e8150", WeeklyHelp = "2b46172f-8c60-4055-b537-53ed20e098b4";

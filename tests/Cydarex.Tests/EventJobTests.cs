@@ -10,7 +10,7 @@ using static Cydarex.Tests.InfoJobTests;
 
 namespace Cydarex.Tests
 {
-    /// <summary>Issue 13: the events list with its three tabs, and an event's detail with interest, stars and comment.</summary>
+    /// <summary>The events list with its three tabs, and an event's detail with interest, stars and comment.</summary>
     public class EventJobTests
     {
         static EventResponse Response(AppSession app, string email, string eventId, string type)

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Cydarex.Tests
 {
-    /// <summary>Issue 8: the home page, document consent, error details and helpdesk, page visits and push registration.</summary>
+    /// <summary>The home page, document consent, error details and helpdesk, page visits and push registration.</summary>
     public class HomeJobTests
     {
         static readonly Dictionary<string, string> TileOfClaim = new()

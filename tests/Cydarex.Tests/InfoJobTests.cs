@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Cydarex.Tests
 {
-    /// <summary>Issue 11: footfall benchmarks with platform news, retailer reports, centre news, documents and links.</summary>
+    /// <summary>Footfall benchmarks with platform news, retailer reports, centre news, documents and links.</summary>
     public class InfoJobTests
     {
         internal const string MonthlyUser = "david.evans@lumen.test", MonthlyPassword = "Lumen123!";

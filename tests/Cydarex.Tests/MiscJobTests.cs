@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Cydarex.Tests
 {
-    /// <summary>Issue 14: discounts, the staff card, the profile and settings pages, and the pages the navigation opens.</summary>
+    /// <summary>Discounts, the staff card, the profile and settings pages, and the pages the navigation opens.</summary>
     public class MiscJobTests
     {
         const string Ben = "ben.carter@pagequill.test", BenPassword = "PageQuill1!";

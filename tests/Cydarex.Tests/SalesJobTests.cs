@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Cydarex.Tests
 {
-    /// <summary>The sales jobs of issues 9 and 10, from the start through MainActivity, checked on the screen and the server.</summary>
+    /// <summary>The sales jobs, from the start through MainActivity, checked on the screen and the server.</summary>
     public class SalesJobTests
     {
         const int Harbour = 1001, Northwind = 1003, Lumen = 1004;
