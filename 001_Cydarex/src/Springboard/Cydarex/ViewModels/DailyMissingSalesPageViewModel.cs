@@ -70,7 +70,7 @@ namespace Cydarex.ViewModels
             //  Subscribe to Messages
             messagingHub.Subscribe(this, new List<string>() { "ReloadHistoricalSalesPage", "AmendmentOfHistorySalesEntry" });
 
-            _settingsFirstDayOfWeek = ((DailySalesRetailerEntity)(object)App.RetailerInfo).FirstDayOfWeek;
+            _settingsFirstDayOfWeek = ((DailySalesRetailerEntity)App.RetailerInfo).FirstDayOfWeek;
             FillWeekHeader();
 
             RefreshPageCommand = new Command(async () => await LoadProperties(isAfterEntrySubmission: false));
