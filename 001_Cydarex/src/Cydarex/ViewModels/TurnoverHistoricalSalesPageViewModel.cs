@@ -110,8 +110,6 @@ namespace Cydarex.ViewModels
                 YearEntryHistoryItemList = await _entriesManager.FetchYearEntries();
 
                 ClearErrors();
-
-                OnPropertyChanged(nameof(IsPullToRefreshEnabled));
             }
             catch (UnAuthorizedException)
             {

@@ -149,8 +149,6 @@ namespace Cydarex.ViewModels.Weekly
                 
                 WeekEntryHistoryItemList = await _entriesManager.FetchHistoryItemList();
                 ClearErrors();
-
-                OnPropertyChanged(nameof(IsPullToRefreshEnabled));
             }
             catch (UnAuthorizedException)
             {

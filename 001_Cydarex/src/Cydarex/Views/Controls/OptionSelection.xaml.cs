@@ -85,8 +85,11 @@ namespace Cydarex.Views.Controls
                     item.IsSelected = (item.Value == selectedOption.Value);
                 }
                 var customer = list.FirstOrDefault(c => c.Value == selectedOption.Value);
-                if (customer != null) customer.IsSelected = true;
-                control.Value = customer != null ? customer.Value : selectedOption.Value;
+                if (customer != null)
+                {
+                    customer.IsSelected = true;
+                    control.Value = customer.Value;
+                }
                 control.Options = list;
             }
         }

@@ -166,7 +166,6 @@ namespace Cydarex.ViewModels
 
             bool isCompleteLastWeek = await IsCompleteLastWeekDayEntries();
 
-            FillWeekHeader();
             await FillMissingDataInfo(isCompleteLastWeek);
 
 
