@@ -335,7 +335,7 @@ namespace Cydarex.ViewModels
                 if (ex.Message == ErrorMessageConstants.MessageNewPasswordReuired)
                 {
                     Preferences.Set("Username", Email);
-                    Preferences.Set("Password", Password);
+                    await SecureStorage.SetAsync("Password", Password);
                     await _navigationService.PushToResetPasswordPage();
                 }
                 else

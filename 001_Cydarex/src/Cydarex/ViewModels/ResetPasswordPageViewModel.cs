@@ -133,17 +133,17 @@ namespace Cydarex.ViewModels
             Device.BeginInvokeOnMainThread(async () =>
             {
                 await base.Initialize();
-                LoadProperties();
+                await LoadProperties();
             });
 
             return Task.CompletedTask;
         }
 
-        private void LoadProperties()
+        private async Task LoadProperties()
         {
             string AppLink = Preferences.Get("Applink", string.Empty);
             string _username = Preferences.Get("Username", string.Empty);
-            string _oldPassword = Preferences.Get("Password", string.Empty);
+            string _oldPassword = await SecureStorage.GetAsync("Password");
 
             //Check if the app was opened from a deep linking
             if (!string.IsNullOrEmpty(AppLink))
@@ -170,6 +170,7 @@ namespace Cydarex.ViewModels
 
             //Clear preferences
             Preferences.Clear();
+            SecureStorage.Remove("Password");
         }
 
         private async Task ResetPassword()
