@@ -6,6 +6,8 @@ using System.Web;
 using Cydarex.Constants;
 using Cydarex.Host;
 using Cydarex.Server;
+using Cydarex.Stubs;
+using Cydarex.ViewModels;
 using Plugin.FirebasePushNotification;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
@@ -77,6 +79,15 @@ namespace Cydarex.Tests
             TextScreen.Refresh();
             app.WaitFor("> 8 days");
             Assert.DoesNotContain("> 7 days", app.Screen);
+
+            // the page initialised while offline is not left busy: back online, it can be pulled again
+            var homeModel = UiThread.Invoke(() => (PageViewModelBase)TextScreen.CurrentPage.BindingContext);
+            Connectivity.SetNetworkAccess(NetworkAccess.None);
+            app.WaitUntil(() => UiThread.Invoke(() => homeModel.IsNetworkOffline), "offline");
+            UiThread.Invoke(() => homeModel.Initialize());
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+            app.WaitUntil(() => TextScreen.Refresh() == "pulled to refresh", "pull-to-refresh enabled again");
+            WaitForHome(app);
 
             app.Tap("Notifications");
             AssertAlert(app, "This feature is coming soon.");

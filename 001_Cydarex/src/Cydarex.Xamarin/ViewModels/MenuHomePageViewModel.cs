@@ -697,10 +697,10 @@ namespace Cydarex.ViewModels
 
         private void LoadProperties()
         {
-            IsBusy = true;
             IsRefreshing = false;
 
             if (IsNetworkOffline) return;
+            IsBusy = true;
 
             Device.BeginInvokeOnMainThread(async () =>
             {
