@@ -27,13 +27,13 @@ namespace Cydarex.Services
                 .ExecuteAsync(func);
         }
 
-        public Task WaitAndRetry(Task func)
+        public Task WaitAndRetry(Func<Task> func)
         {
             return Policy.Handle<ApiClientException>()
                 .Or<GraphQLClientException>()
                 .Or<HttpRequestException>()
                 .WaitAndRetryAsync(NUM_POLLY_RETRIES, (retryAttempt) => GetRetryTimeSpan(retryAttempt), onRetry: OnRetry)
-                .ExecuteAsync(() => func);
+                .ExecuteAsync(func);
         }
 
         private void OnRetry(Exception exception, TimeSpan ts)

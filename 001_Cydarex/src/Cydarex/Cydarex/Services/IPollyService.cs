@@ -12,6 +12,6 @@ namespace Cydarex.Services
 
         Task<T> WaitAndRetry<T>(Func<Task<T>> func);
 
-        Task WaitAndRetry(Task func);
+        Task WaitAndRetry(Func<Task> func);
     }
 }
