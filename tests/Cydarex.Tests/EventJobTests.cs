@@ -64,6 +64,8 @@ namespace Cydarex.Tests
         public async Task EventDetail_ShowsImageAndEarlierResponses_TogglesInterest_SavesStarsAndComment_AndOnlyPromotionsTakeThem()
         {
             await using var app = await SignedInAsync(AppSession.DailyUser, AppSession.DailyPassword);
+            lock (app.Server.Store.Sync)
+                app.Server.Store.Events.Single(e => e.EventId == "evt-summer-fair").Image = null; // its earlier interest loads all the same
             app.Tap("Events");
             app.WaitFor("Load More Upcoming Events");
             app.Tap("Past Events");
@@ -77,7 +79,7 @@ namespace Cydarex.Tests
             app.Tap("Upcoming");
             app.WaitFor("Summer Fair");
             app.Tap("Summer Fair");
-            app.WaitFor("[image stream]");
+            app.WaitUntil(() => app.Screen is var s && s.Contains("I'm Interested") && !s.Contains("[busy]"), "the event loaded");
             app.Tap("I'm Interested");
             Until(() => StandInConsole.Lines.Contains("Toast: Successfully removed this to interested events."));
             Assert.Equal("false", Response(app, AppSession.DailyUser, "evt-summer-fair", "Thumb").Response);

@@ -303,13 +303,13 @@ namespace Cydarex.ViewModels
                         {
                             Image = image;
                         }
-
-                        await FetchEventResponse(Event.EventId);
                     }
                     else
                     {
                         RowImageDefinition = new GridLength(0, GridUnitType.Absolute);
                     }
+
+                    await FetchEventResponse(Event.EventId);
                 }
             }
             catch (UnAuthorizedException)
