@@ -175,6 +175,18 @@ namespace Cydarex.Tests
             Assert.Contains(shown, n => n.StartsWith("North bay access: ") && n.Contains("Chat title is updated."));
             Assert.Contains(shown, n => n.StartsWith("Weekly turnover help: ") && n.Contains("You have been added to a new conversation."));
             Assert.Contains(shown, n => n.Contains("A chat has has been deleted."));
+
+            // signed out and in again in the same process: the subscriptions are replaced, so a message notifies once
+            app.Tap("Staff Card");
+            app.WaitForPage("Staff Card");
+            app.Tap("Sign out");
+            app.Tap("Ok");
+            app.SignIn();
+            app.WaitFor("> 9 days");
+            await AsGrace(app, $"sendMessage2(ChatId: \"{CentreTeam}\", MessageType: Text, Content: \"Lift open again\")");
+            Until(() => LocalNotificationCenter.Shown.Any(n => n.Description.Contains("Lift open again")));
+            Thread.Sleep(2000);
+            Assert.Single(LocalNotificationCenter.Shown, n => n.Description.Contains("Lift open again"));
         }
 
         [Fact]

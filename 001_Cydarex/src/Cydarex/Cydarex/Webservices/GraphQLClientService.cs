@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using GraphQL;
 using GraphQL.Client.Http;
@@ -31,6 +33,7 @@ namespace Cydarex.Webservices
 
         private static GraphQLHttpClient _graphQLClient;
         private IDisposable _subscription;
+        private readonly Dictionary<string, IDisposable> _subscriptions = new Dictionary<string, IDisposable>();
 
         private string _token;
 
@@ -242,6 +245,9 @@ namespace Cydarex.Webservices
                 Console.WriteLine(exception);
 
             }, () => Console.WriteLine("Subscribed to send message."));
+
+            _subscriptions.GetValueOrDefault(nameof(GraphQLSubscriptionToSendMessage))?.Dispose();
+            _subscriptions[nameof(GraphQLSubscriptionToSendMessage)] = new CompositeDisposable(_subscription, _graphQLClient);
         }
 
         #endregion GraphQLSubscriptionToSendMessage
@@ -309,6 +315,9 @@ namespace Cydarex.Webservices
                 Console.WriteLine(exception);
 
             }, () => Console.WriteLine("Subscribed to add user to chat."));
+
+            _subscriptions.GetValueOrDefault(nameof(GraphQLSubscriptionAddUserToChat))?.Dispose();
+            _subscriptions[nameof(GraphQLSubscriptionAddUserToChat)] = new CompositeDisposable(_subscription, _graphQLClient);
         }
 
         #endregion GraphQLSubscriptionAddUserToChat
@@ -376,6 +385,9 @@ namespace Cydarex.Webservices
                 Console.WriteLine(exception);
 
             }, () => Console.WriteLine("Subscribed to delete user from chat."));
+
+            _subscriptions.GetValueOrDefault(nameof(GraphQLSubscriptionDeleteUserFromChat))?.Dispose();
+            _subscriptions[nameof(GraphQLSubscriptionDeleteUserFromChat)] = new CompositeDisposable(_subscription, _graphQLClient);
         }
         #endregion GraphQLSubscriptionDeleteUserFromChat
 
@@ -430,6 +442,9 @@ namespace Cydarex.Webservices
                 Console.WriteLine(exception);
 
             }, () => Console.WriteLine("Subscribed to chat edited."));
+
+            _subscriptions.GetValueOrDefault(nameof(GraphQLSubscriptionToChatEdited))?.Dispose();
+            _subscriptions[nameof(GraphQLSubscriptionToChatEdited)] = new CompositeDisposable(_subscription, _graphQLClient);
         }
         #endregion GraphQLSubscriptionToChatEdited
 
@@ -483,6 +498,9 @@ namespace Cydarex.Webservices
                 Console.WriteLine(exception);
 
             }, () => Console.WriteLine("Subscribed to chat deleted."));
+
+            _subscriptions.GetValueOrDefault(nameof(GraphQLSubscriptionToChatDeleted))?.Dispose();
+            _subscriptions[nameof(GraphQLSubscriptionToChatDeleted)] = new CompositeDisposable(_subscription, _graphQLClient);
         }
         #endregion GraphQLSubscriptionToChatDeleted
 
