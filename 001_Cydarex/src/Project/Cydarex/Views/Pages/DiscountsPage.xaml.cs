@@ -25,9 +25,10 @@ namespace Cydarex.Views.Pages
                 detailsLabel.SetBinding(Label.TextProperty, nameof(DiscountItemModel.DisplayedDetails));
 
                 var readMoreTap = new TapGestureRecognizer();
+                readMoreTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.SeeMoreCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(DiscountsPage))));
                 readMoreTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
 
-                var readMoreLabel = new Label();
+                var readMoreLabel = new Label { Text = "See more..." };
                 readMoreLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(DiscountItemModel.ShowReadMore));
                 readMoreLabel.GestureRecognizers.Add(readMoreTap);
 
